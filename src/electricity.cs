@@ -1,0 +1,483 @@
+using System;
+using Boo.Lang.Runtime;
+using UnityEngine;
+using UnityScript.Lang;
+
+/// <summary>
+/// Electric tower: cycles its beam through line renderer frames, damages every live enemy in range
+/// each attack interval, and fades the beam between attack, idle and zero alpha.
+/// </summary>
+[Serializable]
+public class electricity : basicTowerScript
+{
+    public float explosionDepth;
+
+    public float frameTime;
+
+    public float alphaFadeRate;
+
+    public float attackAlpha;
+
+    public float idleAlpha;
+
+    public ParticleEmitter sparksEmitter;
+
+    public Transform sparksTransform;
+
+    public ParticleAnimator sparksAnimator;
+
+    public Light sparkLight;
+
+    public float flickerInterval;
+
+    public AudioClip appearSound;
+
+    public LineRenderer[] lineRenderers;
+
+    public Color minTintA;
+
+    public Color maxTintA;
+
+    public Color minTintB;
+
+    public Color maxTintB;
+
+    public Color minTintC;
+
+    public Color maxTintC;
+
+    public Vector3 positionA;
+
+    public Vector3 positionB;
+
+    public Vector3 positionC;
+
+    public float widthA;
+
+    public float widthB;
+
+    public float widthC;
+
+    [HideInInspector]
+    public UnityScript.Lang.Array elecTowerList;
+
+    private int attackNumStart;
+
+    private int attackNumEnd;
+
+    private Color minTintStart;
+
+    private Color maxTintStart;
+
+    private Color minTintEnd;
+
+    private Color maxTintEnd;
+
+    private Pathwalk[] targetsInRange;
+
+    private bool attacking;
+
+    private Transform thisTransform;
+
+    private int fireWhenReadyIndex;
+
+    private int frame;
+
+    private int numberOfFrames;
+
+    private AudioSource towerAudio;
+
+    private int adjustAlphaIndex;
+
+    private float currentAlpha;
+
+    private bool elecActive;
+
+    private bool adjustingAlpha;
+
+    private float maxIntensity;
+
+    private float intensityFactor;
+
+    public electricity()
+    {
+        explosionDepth = 0f;
+        // Five frames at 60 fps, so the beam advances about twelve times a second.
+        frameTime = 5f / 60f;
+        alphaFadeRate = 2f;
+        attackAlpha = 0.35f;
+        idleAlpha = 0.3f;
+        flickerInterval = 0.25f;
+        minTintA = new Color(0.4f, 0.4f, 0.4f, 1f);
+        maxTintA = new Color(0.6f, 0.6f, 0.6f, 1f);
+        minTintB = new Color(0.55f, 0.8f, 69f / 100f, 1f);
+        maxTintB = new Color(0.64f, 1f, 0.84f, 1f);
+        minTintC = new Color(0.74f, 0.5f, 77f / 100f, 1f);
+        maxTintC = new Color(24f / 25f, 0.55f, 1f, 1f);
+        positionA = new Vector3(0f, 0f, 0.5f);
+        positionB = new Vector3(0f, 0f, 0.5f);
+        positionC = new Vector3(0f, 0f, 0.5f);
+        widthA = 1f;
+        widthB = 1f;
+        widthC = 1f;
+    }
+
+    public override void Initialize()
+    {
+        electricity electricity1 = this;
+        enemyList = new UnityScript.Lang.Array();
+        thisTransform = transform;
+        currentAlpha = 0f;
+        adjustAlphaIndex = 0;
+        fireWhenReadyIndex = 0;
+        // Cycleframes takes the frame modulo this count, so lineRenderers must hold at least one
+        // entry.
+        numberOfFrames = UnityScript.Lang.Extensions.get_length((System.Array)lineRenderers);
+        // Start on a random frame so towers placed together do not animate in lockstep.
+        frame = UnityEngine.Random.Range(0, numberOfFrames);
+        for (int i = 0; i < numberOfFrames; i = checked(i + 1))
+        {
+            LineRenderer[] arr = lineRenderers;
+            arr[RuntimeServices.NormalizeArrayIndex((System.Array)arr, i)].enabled = false;
+        }
+
+        intensityFactor = sparkLight.intensity;
+        // Flicker picks intensities in [0, 2x] of the inspector value, averaging the original
+        // brightness.
+        maxIntensity = 2f * intensityFactor;
+        attacking = false;
+        towerAudio = audio;
+        towerAudio.PlayOneShot(appearSound);
+        elecActive = true;
+        StartCoroutine_Auto(electricity1.Cycleframes());
+        UpdateTargets();
+    }
+
+    /// <summary>
+    /// The beam runs from the startNum level's look at one end to the endNum level's look at the
+    /// other; an unknown level falls back to the A settings.
+    /// </summary>
+    public void SetUpgradeLevel(int startNum, int endNum)
+    {
+        float num;
+        float width;
+        Vector3 position;
+        Vector3 position2;
+        attackNumStart = startNum;
+        attackNumEnd = endNum;
+        int num2 = startNum;
+        width = default(float);
+        position = default(Vector3);
+        if (num2 == Damage.electricA)
+        {
+            minTintStart = minTintA;
+            maxTintStart = maxTintA;
+            num = widthA;
+            position = positionA;
+        }
+        else if (num2 == Damage.electricB)
+        {
+            minTintStart = minTintB;
+            maxTintStart = maxTintB;
+            num = widthB;
+            position = positionB;
+        }
+        else if (num2 == Damage.electricC)
+        {
+            minTintStart = minTintC;
+            maxTintStart = maxTintC;
+            num = widthC;
+            position = positionC;
+        }
+        else
+        {
+            minTintStart = minTintA;
+            maxTintStart = maxTintA;
+            num = widthA;
+            position = positionA;
+        }
+
+        // Flip the start point's z so the beam runs from -z to +z across the tower.
+        position.z = position.z * (1f * -1);
+        int num3 = endNum;
+        width = 0f;
+        position2 = default(Vector3);
+        if (num3 == Damage.electricA)
+        {
+            minTintEnd = minTintA;
+            maxTintEnd = maxTintA;
+            width = widthA;
+            position2 = positionA;
+        }
+        else if (num3 == Damage.electricB)
+        {
+            minTintEnd = minTintB;
+            maxTintEnd = maxTintB;
+            width = widthB;
+            position2 = positionB;
+        }
+        else if (num3 == Damage.electricC)
+        {
+            minTintEnd = minTintC;
+            maxTintEnd = maxTintC;
+            width = widthC;
+            position2 = positionC;
+        }
+        else
+        {
+            minTintEnd = minTintA;
+            maxTintEnd = maxTintA;
+            width = widthA;
+            position2 = positionA;
+        }
+
+        int num4 = 0;
+        LineRenderer[] array = lineRenderers;
+        for (int num5 = ((System.Array)array).Length; num4 < num5; num4 = checked(num4 + 1))
+        {
+            LineRenderer lineRenderer = array[num4];
+            lineRenderer.SetWidth(num, width);
+            lineRenderer.SetPosition(0, position);
+            lineRenderer.SetPosition(1, position2);
+        }
+
+        // The light and sparks use the midpoint of the two maximum tints, matching the averaged
+        // damage and interval.
+        Color color = Color.Lerp(maxTintStart, maxTintEnd, 0.5f);
+        sparkLight.color = color;
+        Color[] array2 = sparksAnimator.colorAnimation;
+        int num6 = UnityScript.Lang.Extensions.get_length((System.Array)array2);
+        for (int num7 = 0; num7 < num6; num7 = checked(num7 + 1))
+        {
+            // Fades each key from full color toward half, for example key 2 of 4 scales by
+            // EaseOut(0.75), while keeping that key's own alpha.
+            Color color2 = RenteRa.EaseOut(1f - 0.5f * (float)num7 / (float)num6) * color;
+            color2.a = array2[RuntimeServices.NormalizeArrayIndex((System.Array)array2, num7)].a;
+            ref Color reference = ref array2[RuntimeServices.NormalizeArrayIndex((System.Array)array2, num7)];
+            reference = color2;
+        }
+
+        // Written back because colorAnimation hands out a copy, and edits to that copy are not
+        // applied to the animator.
+        sparksAnimator.colorAnimation = array2;
+    }
+
+    /// <summary>
+    /// Passing false fades the beam to zero alpha instead of idle alpha and stops further
+    /// targeting.
+    /// </summary>
+    public void Activate(bool state)
+    {
+        electricity electricity1 = this;
+        elecActive = state;
+        if (state)
+        {
+            UpdateTargets();
+        }
+        else
+        {
+            electricity1.StopAction(0f);
+        }
+    }
+
+    public System.Collections.IEnumerator Cycleframes()
+    {
+        while (true)
+        {
+            // Only one renderer is ever enabled, and LateUpdate recolors only that one.
+            lineRenderers[frame].enabled = false;
+            frame = checked(frame + 1);
+            frame = frame % numberOfFrames;
+            lineRenderers[frame].enabled = true;
+            yield return new WaitForSeconds(frameTime);
+        }
+    }
+
+    /// <summary>
+    /// Each call increments adjustAlphaIndex, so a newer fade ends any older one still running and
+    /// the latest target wins.
+    /// </summary>
+    public System.Collections.IEnumerator AdjustAlpha(float targetAlpha)
+    {
+        adjustingAlpha = true;
+        adjustAlphaIndex = checked(adjustAlphaIndex + 1);
+        int callIndex = adjustAlphaIndex;
+        float alpha = currentAlpha;
+        if (currentAlpha < targetAlpha)
+        {
+            while (alpha < targetAlpha && callIndex == adjustAlphaIndex)
+            {
+                // Real-time delta keeps fades moving even when game time is scaled or paused.
+                alpha += alphaFadeRate * gameControllerScript.realTimeDelta;
+                currentAlpha = Mathf.Clamp(alpha, 0f, targetAlpha);
+                yield return null;
+            }
+        }
+        else
+        {
+            while (alpha > targetAlpha && callIndex == adjustAlphaIndex)
+            {
+                alpha -= alphaFadeRate * gameControllerScript.realTimeDelta;
+                currentAlpha = Mathf.Clamp(alpha, targetAlpha, 1f);
+                yield return null;
+            }
+        }
+
+        // Only the newest fade clears the flag, so RemoveTower keeps waiting while any fade is
+        // still in progress.
+        if (callIndex == adjustAlphaIndex)
+        {
+            adjustingAlpha = false;
+        }
+    }
+
+    public void LateUpdate()
+    {
+        Color color = Color.Lerp(minTintStart, maxTintStart, sceneControllerScript.colorLerpParameter);
+        Color color2 = Color.Lerp(minTintEnd, maxTintEnd, sceneControllerScript.colorLerpParameter);
+        color.a = currentAlpha;
+        color2.a = currentAlpha;
+        lineRenderers[RuntimeServices.NormalizeArrayIndex((System.Array)lineRenderers, frame)].SetColors(color, color2);
+        // Applied every frame so the light matches the latest flicker value or the value
+        // StopAction set.
+        sparkLight.intensity = intensityFactor;
+    }
+
+    /// <summary>
+    /// Runs until fireWhenReadyIndex changes, whether from StopAction or from a new attack
+    /// starting.
+    /// </summary>
+    public System.Collections.IEnumerator FireWhenReady(int callIndex)
+    {
+        while (callIndex == fireWhenReadyIndex)
+        {
+            if (!towerAudio.isPlaying)
+            {
+                towerAudio.loop = true;
+                towerAudio.Play();
+            }
+
+            float depthSum = 0f;
+            int hitCount = 0;
+            Pathwalk[] targets = targetsInRange;
+            for (int i = 0; i < targets.Length; i = checked(i + 1))
+            {
+                Pathwalk target = targets[i];
+                if ((bool)target && target.objectAlive)
+                {
+                    Vector3 worldPoint = target.thisTransform.position;
+                    Vector3 localPoint = thisTransform.InverseTransformPoint(worldPoint);
+                    // damageMatrix is laid out with one row per enemy damage type and numTowers
+                    // columns; the damage is the midpoint of the start and end level entries.
+                    int row = checked(sceneControllerScript.numTowers * target.damageNumber);
+                    float startDamage = Damage.damageMatrix[checked(row + attackNumStart)];
+                    float endDamage = Damage.damageMatrix[checked(row + attackNumEnd)];
+                    float damage = Mathf.Lerp(startDamage, endDamage, 0.5f);
+                    // Dead or destroyed enemies are skipped, because targetsInRange is refreshed
+                    // only when UpdateTargets runs.
+                    target.ApplyDamage(checked((int)damage), damage, thisTransform.position, 0f, explosionDepth);
+                    depthSum += localPoint.z;
+                    hitCount = checked(hitCount + 1);
+                }
+            }
+
+            if (hitCount != 0)
+            {
+                // Moves the sparks to the average local depth of the enemies hit; with none hit,
+                // they stay where they were.
+                depthSum /= hitCount;
+                Vector3 sparksPosition = sparksTransform.localPosition;
+                sparksPosition.z = depthSum;
+                sparksTransform.localPosition = sparksPosition;
+            }
+
+            float interval = Mathf.Lerp(Damage.attackInterval[attackNumStart], Damage.attackInterval[attackNumEnd], 0.5f);
+            float elapsed = 0f;
+            // Counts game time in fixed steps, so the wait stretches with timeScale and stops
+            // entirely while paused.
+            while (elapsed < interval)
+            {
+                elapsed += Time.deltaTime;
+                yield return new WaitForFixedUpdate();
+            }
+        }
+    }
+
+    public System.Collections.IEnumerator FlickerLight(int callIndex)
+    {
+        while (callIndex == fireWhenReadyIndex)
+        {
+            intensityFactor = UnityEngine.Random.Range(0f, maxIntensity);
+            yield return new WaitForSeconds(RenteRa.RandomPause(flickerInterval));
+        }
+    }
+
+    /// <summary>
+    /// Bumping fireWhenReadyIndex ends the firing and flicker loops. Turning loop off lets the
+    /// current sound finish rather than cutting it off.
+    /// </summary>
+    public void StopAction(float alpha)
+    {
+        electricity electricity1 = this;
+        fireWhenReadyIndex = checked(fireWhenReadyIndex + 1);
+        intensityFactor = 0.5f * maxIntensity;
+        sparksEmitter.emit = false;
+        attacking = false;
+        towerAudio.loop = false;
+        StartCoroutine_Auto(electricity1.AdjustAlpha(alpha));
+    }
+
+    public override void UpdateTargets()
+    {
+        electricity electricity1 = this;
+        if (elecActive)
+        {
+            // With no live enemies the tower fades to idle alpha; an attack already underway is
+            // not restarted.
+            targetsInRange = enemyListScript.GenerateAliveList(enemyList);
+            if (UnityScript.Lang.Extensions.get_length((System.Array)targetsInRange) == 0)
+            {
+                electricity1.StopAction(idleAlpha);
+            }
+            else if (!attacking)
+            {
+                attacking = true;
+                // All three coroutines share the new index, so a single StopAction ends them
+                // together.
+                fireWhenReadyIndex = checked(fireWhenReadyIndex + 1);
+                StartCoroutine_Auto(electricity1.FireWhenReady(fireWhenReadyIndex));
+                StartCoroutine_Auto(electricity1.FlickerLight(fireWhenReadyIndex));
+                sparksEmitter.emit = true;
+                StartCoroutine_Auto(electricity1.AdjustAlpha(attackAlpha));
+            }
+        }
+    }
+
+    /// <summary>
+    /// Unlinks this beam from every other connected tower, then waits for the fade to zero before
+    /// destroying the object.
+    /// </summary>
+    public System.Collections.IEnumerator RemoveTower(elecTowerScript soldTower)
+    {
+        foreach (object item in elecTowerList)
+        {
+            elecTowerScript tower = (elecTowerScript)item;
+            if (tower != soldTower)
+            {
+                tower.RemoveElectricity(this);
+            }
+        }
+
+        Activate(false);
+        while (adjustingAlpha)
+        {
+            yield return null;
+        }
+
+        Destroy(gameObject);
+    }
+
+    public override void Main()
+    {
+    }
+}
