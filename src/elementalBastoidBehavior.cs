@@ -26,7 +26,7 @@ public override void SetTransparency(Material mat, float t) {
 	mat.SetColor("_TintColor", color);
 }
 
-public override void Main () {
+public void Main () {
 	
 }
 }

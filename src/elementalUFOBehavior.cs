@@ -24,7 +24,7 @@ public override void SetTransparency(Material mat, float t) {
 	mat.SetColor("_TintColor", color);
 }
 
-public override void Main () {
+public void Main () {
 	
 }
 }

@@ -302,12 +302,12 @@ public class mechBastoidBehavior : MonoBehaviour {
 	}
 
 	// gets base stats
-	public	void GetBaseProperty(Material mat) {
+	public	virtual void GetBaseProperty(Material mat) {
 		renBaseShine	=	mat.GetFloat("_Shininess");
 	}
 
 	//	used for animating color and alpha at once
-	public	void SetBaseProperty(Material mat, float t) {
+	public	virtual void SetBaseProperty(Material mat, float t) {
 		// At t = 0 shininess is the stored base; at t = 1 it is base times
 		// Pathwalk.relFlashShininess.
 		float	shine	=	renBaseShine * Mathf.Lerp(1, Pathwalk.relFlashShininess, t);
@@ -315,7 +315,7 @@ public class mechBastoidBehavior : MonoBehaviour {
 	}
 
 	//	used for transparency
-	public	void SetTransparency(Material mat, float t) {
+	public	virtual void SetTransparency(Material mat, float t) {
 		Color	color	=	mat.color;
 		float	alph	=	t;
 				color.a				=	alph;

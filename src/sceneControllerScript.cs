@@ -1844,7 +1844,7 @@ public class sceneControllerScript : MonoBehaviour {
 	// Color of the main material of a tower, gray if there is none
 	public static Color CurrentTowerColor(object theTower){
 		Color towerColor;
-		towerInfo tower = (towerInfo)theTower;
+		transparencyControl tower = (transparencyControl)theTower;
 		if(tower.towerRenderers.Length > 0){
 			Material[] materials = tower.towerRenderers[0].sharedMaterials;
 			// Falls back to gray when the main material index is out of range or the tower has no

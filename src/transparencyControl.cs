@@ -26,13 +26,13 @@ public class transparencyControl : towerInfo
 	{
 		return null;
 	}
-	public void Awake()
+	public virtual void Awake()
 	{
 		Initialize();
 		// Starts fully opaque: alpha 1 with no FPS tower.
 		SetTransparency(1f, 0f, false);
 	}
-	public void Initialize()
+	public virtual void Initialize()
 	{
 		transparencyState = false;
 		UnityScript.Lang.Array materialArray = new UnityScript.Lang.Array();

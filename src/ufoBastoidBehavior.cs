@@ -376,12 +376,12 @@ public class ufoBastoidBehavior : MonoBehaviour
 	}
 	
 	// Determining and setting the bumpers shininess value
-	public void GetBaseProperty(Material mat)
+	public virtual void GetBaseProperty(Material mat)
 	{
 		renBaseShine = mat.GetFloat("_Shininess");
 	}
 	
-	public void SetBaseProperty(Material mat, float t)
+	public virtual void SetBaseProperty(Material mat, float t)
 	{
 		// t of 0 keeps the base shine and t of 1 multiplies it by relFlashShininess;
 		// GetBaseProperty must run first.
@@ -390,7 +390,7 @@ public class ufoBastoidBehavior : MonoBehaviour
 	}
 	 
 	// Transparency gets set for the fragmented smaller cubes
-	public void SetTransparency(Material mat, float t)
+	public virtual void SetTransparency(Material mat, float t)
 	{
 		var shade = t;
 		Color artificialColor = mat.color;

@@ -1,0 +1,17 @@
+using UnityEngine;
+using Xunit;
+
+public class BootTests : GameTest
+{
+	[Fact]
+	public void BootCountsLaunchDecidesDemoAndRequestsLogoScene()
+	{
+		PlayerPrefs.SetInt("numberOfLaunches", 4);
+		Program.BuildSceneZero();
+		Until(() => Host.loadedLevels.Count > 0);
+		Assert.Equal(5, PlayerPrefs.GetInt("numberOfLaunches"));
+		Assert.True(gameControllerScript.demo);
+		Assert.Equal(new[] { 1 }, Host.loadedLevels);
+		Assert.Contains("numberOfLaunches\t5", System.IO.File.ReadAllText(prefsFile));
+	}
+}
