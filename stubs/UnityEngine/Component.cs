@@ -264,6 +264,7 @@ namespace UnityEngine
 			if (y is WaitForSeconds) resumeTime = Time.time + ((WaitForSeconds)y).seconds;
 			else if (y is IEnumerator) waitFor = owner.StartCoroutine((IEnumerator)y);
 			else if (y is WaitForFixedUpdate) fixedStepsSeen = Host.fixedSteps;
+			else if (y is WWW) ((WWW)y).Wait(15000);
 			running.Add(this);
 		}
 

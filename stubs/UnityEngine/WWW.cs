@@ -14,19 +14,20 @@ namespace UnityEngine
 	public class WWW
 	{
 		volatile bool done;
+		Task request;
 		string failure;
 		byte[] body;
 
 		// GET
 		public WWW(string url)
 		{
-			Task.Run(() => Fetch(url, null));
+			request = Task.Run(() => Fetch(url, null));
 		}
 
 		// POST of the form's fields, urlencoded
 		public WWW(string url, WWWForm form)
 		{
-			Task.Run(() => Fetch(url, form.data));
+			request = Task.Run(() => Fetch(url, form.data));
 		}
 
 		async Task Fetch(string url, byte[] post)
@@ -70,6 +71,9 @@ namespace UnityEngine
 		}
 
 		public bool isDone { get { return done; } }
+
+		/// <summary>Blocks until the answer is in (at most the given time), so that runs repeat frame for frame.</summary>
+		internal void Wait(int milliseconds) { request.Wait(milliseconds); }
 
 		// null until done and on success
 		public string error { get { return done ? failure : null; } }
