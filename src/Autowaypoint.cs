@@ -11,17 +11,17 @@ public class Autowaypoint : MonoBehaviour
 	
 	public void Awake()
 	{
-		waypoints.Add(this);
-	}
-	
-	public void Start()
-	{
-		// Connected in Start, once every waypoint of the level has added itself in Awake.
+		// Linked both ways with the waypoints already there, so the links are all in place once the
+		// level's Awakes have run: a walker's Start may come before any waypoint's.
 		foreach (Autowaypoint other in waypoints)
 		{
-			if (other != this && !Physics.Linecast(transform.position, other.transform.position))
+			if (!Physics.Linecast(transform.position, other.transform.position))
+			{
 				connected.Add(other);
+				other.connected.Add(this);
+			}
 		}
+		waypoints.Add(this);
 	}
 	
 	public void OnDestroy()

@@ -248,7 +248,9 @@ namespace UnityEngine
 		/// <summary>The desktop's resolution (the host's part may change it).</summary>
 		public static Resolution desktop;
 		public static Resolution currentResolution { get { return fullScreen ? new Resolution { width = width, height = height, refreshRate = 60 } : desktop; } }
-		public static Resolution[] resolutions = Sizes(new int[,] { { 640, 480 }, { 800, 600 }, { 1024, 768 }, { 1280, 800 }, { 1280, 1024 }, { 1440, 900 }, { 1680, 1050 }, { 1920, 1080 } });
+		static Resolution[] modes = Sizes(new int[,] { { 640, 480 }, { 800, 600 }, { 1024, 768 }, { 1280, 800 }, { 1280, 1024 }, { 1440, 900 }, { 1680, 1050 }, { 1920, 1080 } });
+		// A new copy on each read, as in Unity, so a caller may sort it in place.
+		public static Resolution[] resolutions { get { return (Resolution[])modes.Clone(); } set { modes = value; } }
 
 		static Resolution[] Sizes(int[,] s)
 		{

@@ -119,7 +119,11 @@ namespace UnityEngine
 				if (go != null && (go.isPrefab || !go.active)) continue;
 				found.Add(o);
 			}
-			return found.ToArray();
+			// As in Unity, the array is of the type asked for, so (Material[]) casts of it work.
+			if (!typeof(Object).IsAssignableFrom(type)) return found.ToArray();
+			Object[] result = (Object[])Array.CreateInstance(type, found.Count);
+			found.CopyTo(result);
+			return result;
 		}
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 

@@ -210,6 +210,18 @@ namespace UnityEngine
 
 		public void SetTextureScale(string propertyName, Vector2 scale) { scales[propertyName] = scale; }
 
+		public Vector2 GetTextureOffset(string propertyName)
+		{
+			Vector2 v;
+			return offsets.TryGetValue(propertyName, out v) ? v : Vector2.zero;
+		}
+
+		public Vector2 GetTextureScale(string propertyName)
+		{
+			Vector2 v;
+			return scales.TryGetValue(propertyName, out v) ? v : Vector2.one;
+		}
+
 		// Colors and floats that both materials have are interpolated, t clamped to 0..1.
 		public void Lerp(Material start, Material end, float t)
 		{
