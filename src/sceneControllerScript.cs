@@ -598,7 +598,7 @@ public class sceneControllerScript : MonoBehaviour {
 					++count;
 					// Sell-off delays shrink as transitionTime / count: 0.7, 0.35, 0.23 s.
 					yield return new WaitForSeconds(transitionTime / count);
-					((towerInfo)gridTower[i]).SellTower(false);
+					StartSellTower((towerInfo)gridTower[i], false);
 					StartCoroutine(AdjustLevelLight(-1.0f));
 				}
 			}
@@ -769,10 +769,9 @@ public class sceneControllerScript : MonoBehaviour {
 			int tries = 0;
 			bool retry = true;
 			Transform thisMazeMemberTransform = null;
-			// Retries maze creation until AddPathMarkers reports success, at most 100 times. The
-			// inner check never sees tries above 100, so after 100 failures loading goes on with
-			// the last attempt.
-			while(retry && tries < 100){
+			// Retries maze creation until AddPathMarkers reports success. After 100 failures the
+			// fail safe below cancels loading and shows the maze error.
+			while(retry){
 				++tries;
 				// Fail safe ... if we aren't making progress here, then break out of the loop and cancel loading
 				if(tries > 100){ menuController.InitializeMazeError(); yield break;}
@@ -2094,9 +2093,16 @@ public class sceneControllerScript : MonoBehaviour {
 		// This property is reset when the tower has been removed
 		gridAvailable[indexG] = false;
 		gridOccupied[indexG] = false;
-		((towerInfo)gridTower[indexG]).SellTower(false);
+		StartSellTower((towerInfo)gridTower[indexG], false);
 		// Refund is the cost times mazeInfo.towerSaleRatio, rounded by GameRounding.
 		if(sc) {sc.StartCoroutine(sc.AdjustCredit(RenteRa.GameRounding(Damage.towerCost[(int)((towerInfo)gridTower[indexG]).attackNumber] * mazeInfo.towerSaleRatio), ((towerInfo)gridTower[indexG]).transform.position, true, true)); sc.StartCoroutine(sc.AdjustLevelLight(-1.0f));}
+	}
+
+	// towerInfo.SellTower is a coroutine in some towers (fire, poison) and returns null in the others;
+	// UnityScript started such calls itself.
+	static void StartSellTower(towerInfo tower, bool upgrade){
+		IEnumerator routine = tower.SellTower(upgrade);
+		if(routine != null) tower.StartCoroutine(routine);
 	}
 
 	// Replaces the selected tower with its upgrade
@@ -2104,7 +2110,7 @@ public class sceneControllerScript : MonoBehaviour {
 		Vector3 buildPosition = groundMarkTransform.position;
 		// Needs to be reset until the old tower has been removed
 		gridAvailable[indexG] = false;
-		((towerInfo)gridTower[indexG]).SellTower(true);
+		StartSellTower((towerInfo)gridTower[indexG], true);
 		// The new tower is built in the UpgradeTowerRoutine()
 		if(sc) {sc.StartCoroutine(sc.AdjustCredit(upgradeCost * -1, buildPosition, true, true)); sc.StartCoroutine(sc.UpgradeTowerRoutine(indexG, buildPosition, (GameObject)((towerInfo)gridTower[indexG]).upgradeTower));}
 	}

@@ -97,6 +97,15 @@ namespace UnityEngine
 		{
 			foreach (Behaviour b in Running()) if (b.Running && b is MonoBehaviour) ((MonoBehaviour)b).Call(message, null, false);
 		}
+		/// <summary>An update message; as in Unity, a script made during the frame gets its Start first.</summary>
+		static void SendUpdate(string message)
+		{
+			foreach (Behaviour b in Running())
+			{
+				if (!b.started && b.Running) { b.started = true; b.Message("Start"); }
+				if (b.Running && b is MonoBehaviour) ((MonoBehaviour)b).Call(message, null, false);
+			}
+		}
 
 		static void FlushAwake()
 		{
@@ -130,17 +139,17 @@ namespace UnityEngine
 				{
 					fixedAccumulator -= Time.fixedDeltaTime;
 					Time.inFixedStep = true;
-					Send("FixedUpdate");
+					SendUpdate("FixedUpdate");
 					Physics.Step(Time.fixedDeltaTime);
 					fixedSteps++;
 					Coroutine.Resume(true, Time.frameCount);
 					Time.inFixedStep = false;
 				}
 				Input.SendMouseEvents();
-				Send("Update");
+				SendUpdate("Update");
 				MonoBehaviour.RunInvocations();
 				Coroutine.Resume(false, Time.frameCount);
-				Send("LateUpdate");
+				SendUpdate("LateUpdate");
 				GUI.RunOnGUI(Running().OfType<MonoBehaviour>().Where(m => m.HasMethod("OnGUI")).ToList());
 				Object.ProcessDestroys(true);
 				Input.EndFrame();
