@@ -475,6 +475,8 @@ public class menuControllerScript : MonoBehaviour {
 
 	public IEnumerator ShowDialog(GameObject dialog){
 		dialogOpen = true;
+		// The game hides the cursor on its way out of a maze; its buttons only take the mouse while it shows.
+		Screen.showCursor = true;
 		dialog.SetActiveRecursively(true);
 		while(dialogOpen) yield return null;
 		dialog.SetActiveRecursively(false);
