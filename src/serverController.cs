@@ -38,11 +38,7 @@ public class serverController : MonoBehaviour
 		form.AddField("map", map);
 		form.AddField("wave", wave);
 		form.AddField("key", key);
-		
-		WWW www = new WWW(serverURL, form);
-		yield return www;
-		
-		RequestEnded(www);
+		return Send(form);
 	}
 	
 	/// <summary>
@@ -56,11 +52,7 @@ public class serverController : MonoBehaviour
 		form.AddField("page", page.ToString());
 		form.AddField("perpage", perPage.ToString());
 		form.AddField("map", map);
-		
-		WWW www = new WWW(serverURL, form);
-		yield return www;
-		
-		RequestEnded(www);
+		return Send(form);
 	}
 	
 	/// <summary>
@@ -75,11 +67,7 @@ public class serverController : MonoBehaviour
 		form.AddField("page", page.ToString());
 		form.AddField("perpage", perPage.ToString());
 		form.AddField("order", order);
-		
-		WWW www = new WWW(serverURL, form);
-		yield return www;
-		
-		RequestEnded(www);
+		return Send(form);
 	}
 	
 	/// <summary>
@@ -113,8 +101,12 @@ public class serverController : MonoBehaviour
 		}
 	}
 	
-	private void RequestEnded(WWW www)
+	// Sends the form to the server and keeps the answer in errorMessage and responseData.
+	private IEnumerator Send(WWWForm form)
 	{
+		WWW www = new WWW(serverURL, form);
+		yield return www;
+		
 		if (www.error != null)
 		{
 			errorMessage = www.error;
