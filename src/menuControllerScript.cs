@@ -341,6 +341,12 @@ public class menuControllerScript : MonoBehaviour {
 		sceneControllerScript.sc.StartCoroutine(sceneControllerScript.sc.ResetPivot(true));
 	}
 
+	// The health display steps the enemies' health bars through hidden, bar, and bar with hit points
+	public void HealthButton(int argument){
+		Healthbar.showing = (Healthbar.showing + 1) % 3;
+		foreach(Healthbar bar in FindObjectsOfType(typeof(Healthbar))) bar.ToggleHealth(Healthbar.showing);
+	}
+
 	public void OptionsMenu(int argument){
 		ShowOptionsMenu(!optionsOpen);
 	}

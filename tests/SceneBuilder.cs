@@ -423,7 +423,7 @@ public static class SceneBuilder
 		m.musicButtons = new[] { MenuButton(s, "Music", root.transform, new Vector3(0.8f, 0.05f, 2), "MusicButton") };
 		m.currencyButton = MenuButton(s, "Currency", root.transform, new Vector3(0.9f, 0.05f, 2), "NextCurrency");
 		m.healthDisplay = Obj("health display", root.transform);
-		Text("health", m.healthDisplay.transform, new Vector3(0.3f, 0.95f, 1), "Health");
+		MenuButton(s, "Health", m.healthDisplay.transform, new Vector3(0.3f, 0.95f, 1), "HealthButton");
 
 		// Options menu
 		m.optionsMenu = Obj("options menu", root.transform);
