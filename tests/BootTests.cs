@@ -14,4 +14,19 @@ public class BootTests : GameTest
 		Assert.Equal(new[] { 1 }, Host.loadedLevels);
 		Assert.Contains("numberOfLaunches\t5", System.IO.File.ReadAllText(prefsFile));
 	}
+
+	[Fact]
+	public void KeysHeldAtBootClearThePrefsOrSkipToTheNewGame()
+	{
+		PlayerPrefs.SetInt("numberOfLaunches", 4);
+		PlayerPrefs.SetFloat("volume", 0.9f);
+		Input.SetKey("backspace", true);
+		Input.SetKey("l", true);
+		Program.BuildSceneZero();
+		Until(() => Host.loadedLevels.Count > 0);
+		Assert.True(gameControllerScript.firstLaunch);
+		Assert.False(PlayerPrefs.HasKey("volume"));
+		Assert.Equal(2, PlayerPrefs.GetInt("numberOfLaunches"));
+		Assert.Equal(new[] { 2 }, Host.loadedLevels);
+	}
 }
