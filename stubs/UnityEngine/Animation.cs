@@ -174,15 +174,6 @@ namespace UnityEngine
 
 		public IEnumerator GetEnumerator() { return States.ToArray().GetEnumerator(); }
 
-		public bool isPlaying
-		{
-			get
-			{
-				foreach (AnimationState s in States) if (s.IsPlaying) return true;
-				return false;
-			}
-		}
-
 		public bool Play()
 		{
 			foreach (AnimationState s in States) if (s.clip == defaultClip && defaultClip) return Play(s.name);

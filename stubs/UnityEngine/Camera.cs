@@ -4,20 +4,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, Color = 2, Depth = 3, Nothing = 4 }
-
 	public class Camera : Behaviour
 	{
 		public float fieldOfView = 60;
 		public float nearClipPlane = 0.3f;
 		public float farClipPlane = 1000;
 		public Rect rect = new Rect(0, 0, 1, 1);
-		public float depth;
-		public int cullingMask = -1;
-		public bool orthographic;
-		public float orthographicSize = 5;
-		public Color backgroundColor = Color.black;
-		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 
 		/// <summary>The first enabled camera tagged MainCamera.</summary>
 		public static Camera main
@@ -27,15 +19,12 @@ namespace UnityEngine
 				return Object.FindObjectsOfType(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
 			}
 		}
-		public static Camera[] allCameras { get { return Object.FindObjectsOfType(typeof(Camera)).Cast<Camera>().Where(c => c.enabled).ToArray(); } }
 
 		public Rect pixelRect
 		{
 			get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); }
 			set { rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
 		}
-		public float pixelWidth { get { return pixelRect.width; } }
-		public float pixelHeight { get { return pixelRect.height; } }
 		public float aspect { get { Rect r = pixelRect; return r.height > 0 ? r.width / r.height : 1; } }
 
 		public Vector3 ScreenToViewportPoint(Vector3 p)
@@ -64,11 +53,5 @@ namespace UnityEngine
 			return new Vector3((local.x / (z * tan * aspect) + 1) * 0.5f, (local.y / (z * tan) + 1) * 0.5f, local.z);
 		}
 		public Vector3 WorldToScreenPoint(Vector3 p) { return ViewportToScreenPoint(WorldToViewportPoint(p)); }
-		public Vector3 ViewportToWorldPoint(Vector3 v)
-		{
-			Ray r = ViewportPointToRay(v);
-			return transform.position + r.direction * (v.z / Vector3.Dot(r.direction, transform.forward));
-		}
-		public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(ScreenToViewportPoint(p)); }
 	}
 }

@@ -23,18 +23,13 @@ namespace UnityEngine
 		public GameObject gameObject { get { return go; } }
 		public Transform transform { get { return go == null ? null : go.transform; } }
 		public override string name { get { return go == null ? base.name : go.name; } set { if (go != null) go.name = value; else base.name = value; } }
-		public string tag { get { return go.tag; } set { go.tag = value; } }
 		public bool CompareTag(string tag) { return go.tag == tag; }
 
 		public Component GetComponent(Type type) { return go.GetComponent(type); }
 		public T GetComponent<T>() where T : Component { return go.GetComponent<T>(); }
 		public Component GetComponent(string type) { return go.GetComponent(type); }
-		public Component[] GetComponents(Type type) { return go.GetComponents(type); }
 		public Component GetComponentInChildren(Type type) { return go.GetComponentInChildren(type); }
-		public T GetComponentInChildren<T>() where T : Component { return go.GetComponentInChildren<T>(); }
 		public Component[] GetComponentsInChildren(Type type) { return go.GetComponentsInChildren(type); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return go.GetComponentsInChildren(type, includeInactive); }
-		public T[] GetComponentsInChildren<T>() where T : Component { return go.GetComponentsInChildren<T>(); }
 
 		public Renderer renderer { get { return go.renderer; } }
 		public Collider collider { get { return go.collider; } }
@@ -42,16 +37,10 @@ namespace UnityEngine
 		public Light light { get { return go.light; } }
 		public Camera camera { get { return go.camera; } }
 		public AudioSource audio { get { return go.audio; } }
-		public Animation animation { get { return go.animation; } }
 		public GUIText guiText { get { return go.guiText; } }
 		public GUITexture guiTexture { get { return go.guiTexture; } }
-		public ParticleEmitter particleEmitter { get { return go.particleEmitter; } }
 
-		public void SendMessage(string methodName) { go.SendMessage(methodName); }
 		public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { go.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName) { go.BroadcastMessage(methodName); }
-		public void BroadcastMessage(string methodName, object value) { go.BroadcastMessage(methodName, value); }
 
 		internal override void DestroyNow()
 		{
@@ -127,8 +116,6 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		public bool useGUILayout = true;
-
 		internal override void Message(string name) { Call(name, null, false); }
 
 		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
@@ -186,23 +173,12 @@ namespace UnityEngine
 			return c;
 		}
 		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
-		public void StopCoroutine(string methodName)
-		{
-			foreach (Coroutine c in Coroutine.running.ToArray()) if (c.owner == this && c.methodName == methodName) c.Stop();
-		}
-		public void StopAllCoroutines()
-		{
-			foreach (Coroutine c in Coroutine.running.ToArray()) if (c.owner == this) c.Stop();
-		}
 
 		// ---- Invoke ----
 		internal class Invocation { public MonoBehaviour target; public string method; public float time; public float repeat; }
 		internal static readonly List<Invocation> invocations = new List<Invocation>();
 		public void Invoke(string methodName, float time) { invocations.Add(new Invocation { target = this, method = methodName, time = Time.time + time, repeat = -1 }); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { invocations.Add(new Invocation { target = this, method = methodName, time = Time.time + time, repeat = repeatRate }); }
 		public void CancelInvoke() { invocations.RemoveAll(i => i.target == (object)this); }
-		public void CancelInvoke(string methodName) { invocations.RemoveAll(i => i.target == (object)this && i.method == methodName); }
-		public bool IsInvoking(string methodName) { return invocations.Any(i => i.target == (object)this && i.method == methodName); }
 		internal static void RunInvocations()
 		{
 			foreach (Invocation i in invocations.ToArray())
@@ -213,8 +189,6 @@ namespace UnityEngine
 				if (i.target.go.active && i.target.enabledSelf) i.target.Call(i.method, null, false);
 			}
 		}
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class YieldInstruction {}
@@ -224,7 +198,6 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 	public sealed class WaitForFixedUpdate : YieldInstruction {}
-	public sealed class WaitForEndOfFrame : YieldInstruction {}
 
 	/// <summary>A running coroutine: stepped by the player loop until its IEnumerator ends.</summary>
 	public sealed class Coroutine : YieldInstruction

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, Used = 12, Ignore = 11 }
+	public enum EventType { MouseDown = 0, MouseUp = 1, KeyDown = 4, KeyUp = 5, Repaint = 7, Used = 12 }
 
 	public sealed class Event
 	{
@@ -15,7 +15,6 @@ namespace UnityEngine
 		public KeyCode keyCode;
 		public char character;
 		public Vector2 mousePosition;
-		public int button;
 		public static Event current;
 
 		public static Event KeyboardEvent(string key)
@@ -24,7 +23,6 @@ namespace UnityEngine
 		}
 		public void Use() { type = EventType.Used; }
 		public bool isKey { get { return type == EventType.KeyDown || type == EventType.KeyUp; } }
-		public bool isMouse { get { return type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseDrag; } }
 		public override bool Equals(object obj)
 		{
 			Event e = obj as Event;
@@ -37,47 +35,14 @@ namespace UnityEngine
 
 	public class RectOffset
 	{
-		public int left, right, top, bottom;
+		public int top;
 		public RectOffset() {}
-		public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-		public int horizontal { get { return left + right; } }
-		public int vertical { get { return top + bottom; } }
-	}
-	public class GUIStyleState
-	{
-		public Color textColor = Color.black;
-		public Texture2D background;
 	}
 	public class GUIStyle
 	{
-		public string name = "";
-		public GUIStyleState normal = new GUIStyleState(), hover = new GUIStyleState(), active = new GUIStyleState(), focused = new GUIStyleState();
-		public RectOffset padding = new RectOffset(), margin = new RectOffset(), border = new RectOffset(), overflow = new RectOffset();
+		public RectOffset padding = new RectOffset();
 		public Vector2 contentOffset;
-		public int fontSize;
-		public TextAnchor alignment;
-		public bool wordWrap;
-		public float fixedWidth, fixedHeight;
 		public GUIStyle() {}
-		public GUIStyle(GUIStyle other)
-		{
-			name = other.name; normal = other.normal; hover = other.hover; active = other.active; focused = other.focused;
-			padding = new RectOffset(other.padding.left, other.padding.right, other.padding.top, other.padding.bottom);
-			margin = other.margin; border = other.border; overflow = other.overflow; contentOffset = other.contentOffset;
-			fontSize = other.fontSize; alignment = other.alignment; wordWrap = other.wordWrap;
-		}
-		public static GUIStyle none { get { return new GUIStyle(); } }
-		public static implicit operator GUIStyle(string name) { return new GUIStyle { name = name }; }
-	}
-	public class GUIContent
-	{
-		public string text = "";
-		public Texture image;
-		public string tooltip = "";
-		public GUIContent() {}
-		public GUIContent(string text) { this.text = text; }
-		public GUIContent(Texture image) { this.image = image; }
-		public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
 	}
 	public sealed class GUILayoutOption {}
 
@@ -86,7 +51,6 @@ namespace UnityEngine
 		public static bool enabled = true;
 		public static bool changed;
 		public static Color color = Color.white, backgroundColor = Color.white, contentColor = Color.white;
-		public static int depth;
 
 		static readonly List<Vector2> groups = new List<Vector2>();
 		static int controlId;
@@ -156,33 +120,20 @@ namespace UnityEngine
 		}
 
 		public static void BeginGroup(Rect position) { groups.Add(new Vector2(position.x, position.y)); }
-		public static void BeginGroup(Rect position, GUIStyle style) { BeginGroup(position); }
 		public static void EndGroup() { if (groups.Count > 0) groups.RemoveAt(groups.Count - 1); }
 
 		public static void Label(Rect position, string text) { NextControl(); Drawn(text); }
 		public static void Label(Rect position, string text, GUIStyle style) { Label(position, text); }
-		public static void Label(Rect position, Texture image) { NextControl(); }
 		public static void Label(Rect position, Texture image, GUIStyle style) { NextControl(); }
-		public static void Label(Rect position, GUIContent content) { Label(position, content.text); }
-		public static void Label(Rect position, GUIContent content, GUIStyle style) { Label(position, content.text); }
 		public static void Box(Rect position, string text) { NextControl(); Drawn(text); }
 		public static void Box(Rect position, string text, GUIStyle style) { Box(position, text); }
-		public static void Box(Rect position, Texture image) { NextControl(); }
 		public static void Box(Rect position, Texture image, GUIStyle style) { NextControl(); }
-		public static void Box(Rect position, GUIContent content) { Box(position, content.text); }
-		public static void Box(Rect position, GUIContent content, GUIStyle style) { Box(position, content.text); }
-		public static void DrawTexture(Rect position, Texture image) {}
 
 		public static bool Button(Rect position, string text) { NextControl(); Drawn(text); return Released(position); }
 		public static bool Button(Rect position, string text, GUIStyle style) { return Button(position, text); }
 		public static bool Button(Rect position, Texture image) { NextControl(); return Released(position); }
-		public static bool Button(Rect position, Texture image, GUIStyle style) { return Button(position, image); }
-		public static bool Button(Rect position, GUIContent content) { return Button(position, content.text); }
-		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return Button(position, content.text); }
 
-		public static string TextField(Rect position, string text) { return TextField(position, text, -1); }
 		public static string TextField(Rect position, string text, GUIStyle style) { return TextField(position, text, -1); }
-		public static string TextField(Rect position, string text, int maxLength, GUIStyle style) { return TextField(position, text, maxLength); }
 		public static string TextField(Rect position, string text, int maxLength)
 		{
 			int id = NextControl();
@@ -224,9 +175,5 @@ namespace UnityEngine
 	public static class GUILayout
 	{
 		public static void Label(string text, params GUILayoutOption[] options) { GUI.Label(GUI.NextLayoutRect(20), text); }
-		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Label(GUI.NextLayoutRect(20), text); }
-		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Button(GUI.NextLayoutRect(20), text); }
-		public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
-		public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
 	}
 }

@@ -202,7 +202,6 @@ namespace UnityEngine
 		public static float fixedDeltaTime = 0.02f;
 		public static float realtimeSinceStartup { get; private set; }
 		public static int frameCount { get; private set; }
-		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
 		public static float maximumDeltaTime = 0.3333333f;
 		static float scale = 1;
 		public static float timeScale { get { return scale; } set { scale = Mathf.Max(0, value); } }
@@ -224,17 +223,13 @@ namespace UnityEngine
 		}
 	}
 
-	public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, LinuxPlayer = 13 }
-
 	public static class Application
 	{
 		public static int loadedLevel { get; internal set; }
 		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isLoadingLevel { get { return false; } }
 		public static bool runInBackground;
 		public static int targetFrameRate = -1;
-		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		internal static bool quitCancelled;
 
 		public static void LoadLevel(int index) { Host.RequestLevel(index); }
@@ -273,7 +268,6 @@ namespace UnityEngine
 			Screen.height = height;
 			fullScreen = fullscreen;
 		}
-		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) { SetResolution(width, height, fullscreen); }
 		internal static void Reset()
 		{
 			desktop = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
@@ -287,14 +281,7 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) { Console.WriteLine(message); }
-		public static void Log(object message, Object context) { Log(message); }
-		public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
 		public static void LogError(object message) { Console.WriteLine("Error: " + message); }
 		public static void LogException(Exception e) { Console.WriteLine("Exception: " + e); }
-		public static void DrawLine(Vector3 start, Vector3 end) {}
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) {}
-		public static void DrawRay(Vector3 start, Vector3 dir) {}
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) {}
-		public static void Break() {}
 	}
 }

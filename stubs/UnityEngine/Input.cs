@@ -105,7 +105,6 @@ namespace UnityEngine
 		public static bool GetKeyUp(KeyCode key) { return !keysNow.Contains(key) && keysBefore.Contains(key); }
 		public static bool GetKey(string name) { return GetKey(KeyByName(name)); }
 		public static bool GetKeyDown(string name) { return GetKeyDown(KeyByName(name)); }
-		public static bool GetKeyUp(string name) { return GetKeyUp(KeyByName(name)); }
 		public static bool GetButton(string name) { Check(name); return buttonsNow.Contains(name); }
 		public static bool GetButtonDown(string name) { Check(name); return buttonsNow.Contains(name) && !buttonsBefore.Contains(name); }
 		public static bool GetButtonUp(string name) { Check(name); return !buttonsNow.Contains(name) && buttonsBefore.Contains(name); }
@@ -124,7 +123,6 @@ namespace UnityEngine
 		static float Dir(KeyCode a, KeyCode b) { return keysNow.Contains(a) || keysNow.Contains(b) ? 1 : 0; }
 		public static float GetAxisRaw(string name) { return GetAxis(name); }
 		public static Vector3 mousePosition { get { return mouse; } }
-		public static bool anyKey { get { return keysNow.Count > 0 || buttons.Count > 0; } }
 		public static bool anyKeyDown { get { return keysNow.Any(k => !keysBefore.Contains(k)) || buttonsNow.Any(b => !buttonsBefore.Contains(b) && buttons.Contains(b)); } }
 		public static string inputString { get { return typedThisFrame; } }
 

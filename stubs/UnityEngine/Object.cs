@@ -7,7 +7,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 	public enum Space { World = 0, Self = 1 }
 
@@ -19,7 +18,6 @@ namespace UnityEngine
 		public Type m_Type0;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
 	}
-	[AttributeUsage(AttributeTargets.Class)] public class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) {} }
 
 	public class Object
 	{
@@ -29,7 +27,6 @@ namespace UnityEngine
 		internal bool destroyPending;
 		internal int id;
 		string objName = "";
-		public HideFlags hideFlags;
 
 		public Object()
 		{
@@ -38,7 +35,6 @@ namespace UnityEngine
 		}
 
 		public virtual string name { get { return objName; } set { objName = value ?? ""; } }
-		public int GetInstanceID() { return id; }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 		public override bool Equals(object o) { return ReferenceEquals(this, o) || (o == null && destroyed); }
 		public override int GetHashCode() { return id; }
@@ -125,7 +121,6 @@ namespace UnityEngine
 			found.CopyTo(result);
 			return result;
 		}
-		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 
 		// ---- Instantiate ----
 		public static Object Instantiate(Object original)

@@ -74,12 +74,10 @@ namespace UnityEngine
 		public static void SetString(string key, string value) { Set(key, value ?? ""); }
 		public static int GetInt(string key) { return Get(key, 0); }
 		public static int GetInt(string key, int defaultValue) { return Get(key, defaultValue); }
-		public static float GetFloat(string key) { return Get(key, 0f); }
 		public static float GetFloat(string key, float defaultValue) { return Get(key, defaultValue); }
 		public static string GetString(string key) { return Get(key, ""); }
 		public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
 		public static bool HasKey(string key) { Ensure(); return values.ContainsKey(key); }
-		public static void DeleteKey(string key) { Ensure(); values.Remove(key); Save(); }
 		public static void DeleteAll() { Ensure(); values.Clear(); Save(); }
 	}
 }
