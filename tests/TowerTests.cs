@@ -288,8 +288,9 @@ public class TowerTests : GameTest
 		Until(() => Walkers().Length == 2);
 		Pathwalk cold = Walkers().Single(p => p.freezable), warm = Walkers().Single(p => !p.freezable);
 		int coldHp = Hp(cold), warmHp = Hp(warm);
-		float slowest = 1, slowestSpeed = cold.moveSpeed, lastHit = -1;
-		// Until the cold one has gone a thaw's length (freeze and defrost time) without a hit
+		float slowest = 1, slowestSpeed = cold.moveSpeed, lastHit = -1, warmHit = -1;
+		// Until the cold one has gone a thaw's length (freeze and defrost time) without a hit, and the warm one a freeze time since
+		// its first hit (the volleys' random reload decides when a volley shares out to it)
 		Until(() =>
 		{
 			Assert.True(cold.objectAlive, "the cold enemy is still on the board");
@@ -298,7 +299,8 @@ public class TowerTests : GameTest
 			slowest = Mathf.Min(slowest, cold.freezeRelSpeed);
 			slowestSpeed = Mathf.Min(slowestSpeed, cold.currentSpeed);
 			Assert.Equal(1, warm.freezeRelSpeed);
-			return lastHit > 0 && Time.time > lastHit + missile.freezeTime + missile.defrostTime + 0.1f;
+			if (warmHit < 0 && Hp(warm) < warmHp) warmHit = Time.time;
+			return lastHit > 0 && Time.time > lastHit + missile.freezeTime + missile.defrostTime + 0.1f && warmHit > 0 && Time.time > warmHit + missile.freezeTime;
 		}, 30);
 		Assert.Equal(missile.freezeFrac, slowest, 3);	// fully frozen
 		Assert.True(slowestSpeed <= missile.freezeFrac * cold.moveSpeed + 1e-3f, "it walked at that speed");
@@ -313,6 +315,8 @@ public class TowerTests : GameTest
 		// The enemy meets a second poison tower while the first one's poison is working
 		SceneObjects s = OneWave(Poison, new[] { 65, 50 }, p => { p.moveSpeed = 2; p.difficulty = 1.5f; });
 		poisonTowerScript tower = (poisonTowerScript)TowerAt(65);
+		// Puffs release at once: a puff released mid-animation, after the enemy has left that tower, poisons no one and renews nothing
+		foreach (int cell in new[] { 65, 50 }) ((poisonTowerScript)TowerAt(cell)).animRelTime = 0;
 		int tick = Mathf.Max(1, Mathf.RoundToInt(tower.poisonDelay * Damage.damageMatrix[bought[Poison]] / tower.poisonTime));
 		float range = tower.GetComponent<SphereCollider>().radius;
 		Until(() => Walkers().Length == 1);

@@ -56,6 +56,7 @@ namespace UnityEngine
 			fixedSteps = 0;
 			fixedAccumulator = 0;
 			Time.Reset();
+			Random.Reset(0);
 			Input.Reset();
 			Screen.Reset();
 			GUI.Reset();

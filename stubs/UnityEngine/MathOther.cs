@@ -280,8 +280,10 @@ namespace UnityEngine
 	// One seedable generator behind all of Unity's Random calls.
 	public static class Random
 	{
-		static int s_Seed = Environment.TickCount;
-		static System.Random s_Rng = new System.Random(s_Seed);
+		static System.Random s_Rng = new System.Random(Environment.TickCount);
+
+		/// <summary>The host's part starts each run from the same seed, so runs repeat.</summary>
+		internal static void Reset(int seed) { s_Rng = new System.Random(seed); }
 
 		// 0..1, both ends included.
 		public static float value
