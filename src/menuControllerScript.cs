@@ -83,7 +83,6 @@ public class menuControllerScript : MonoBehaviour {
 	// Track that played before the boss wave
 	private int rememberedTrack;
 	private int tutorialPage;
-	private bool optionsOpen;
 
 	public void Awake(){
 		mc = this;
@@ -99,7 +98,6 @@ public class menuControllerScript : MonoBehaviour {
 		lastTrack = MazeGenerator.normalMazeIndex;
 		rememberedTrack = gameControllerScript.muteTrack;
 		tutorialPage = 0;
-		optionsOpen = false;
 		// Everything starts hidden; the scene controller shows what the menu needs
 		mazeSelectionMenu.SetActiveRecursively(false);
 		optionsMenu.SetActiveRecursively(false);
@@ -165,12 +163,9 @@ public class menuControllerScript : MonoBehaviour {
 	// countdown.
 	public void EnableStartButton(bool state){
 		startButton.ButtonActive(state);
-		if(Countdown.cd){
-			if(state){
-				if(sceneControllerScript.notTutorial) Countdown.cd.StartCoroutine(Countdown.cd.CountDown());
-			}
-			else Countdown.cd.StopCountDown();
-		}
+		if(!Countdown.cd) return;
+		if(!state) Countdown.cd.StopCountDown();
+		else if(sceneControllerScript.notTutorial) Countdown.cd.StartCoroutine(Countdown.cd.CountDown());
 	}
 
 	public void EnableMusicButtons(bool state){
@@ -196,7 +191,6 @@ public class menuControllerScript : MonoBehaviour {
 	}
 
 	public void ShowOptionsMenu(bool state){
-		optionsOpen = state;
 		optionsMenu.SetActiveRecursively(state);
 		if(state){
 			DisplaySettings();
@@ -348,7 +342,7 @@ public class menuControllerScript : MonoBehaviour {
 	}
 
 	public void OptionsMenu(int argument){
-		ShowOptionsMenu(!optionsOpen);
+		ShowOptionsMenu(!optionsMenu.active);
 	}
 
 	public void TutorialPage(int direction){
@@ -415,24 +409,27 @@ public class menuControllerScript : MonoBehaviour {
 		CloseMazeBrowser(n);
 	}
 
-	// Settings, kept in the prefs the boot reads
+	// Settings, kept in the prefs the boot reads. Each button moves its setting by whole steps:
+	// value plus direction steps, rounded to a whole number of steps.
+	static float StepSetting(float value, int direction, float step){
+		return Mathf.Round((value + direction * step) / step) * step;
+	}
+
+	// AdjustVolume and AdjustMusicVolume clamp the level to 0..1.
 	public void ChangeVolume(int direction){
-		float level = Mathf.Clamp01(Mathf.Round((gameControllerScript.audioVolume + direction * volumeStep) / volumeStep) * volumeStep);
-		gameControllerScript.gc.AdjustVolume(level, sceneControllerScript.sc.mainAudioListener);
+		gameControllerScript.gc.AdjustVolume(StepSetting(gameControllerScript.audioVolume, direction, volumeStep), sceneControllerScript.sc.mainAudioListener);
 		PlayerPrefs.SetFloat("volume", gameControllerScript.audioVolume);
 		DisplaySettings();
 	}
 
 	public void ChangeMusicVolume(int direction){
-		float level = Mathf.Clamp01(Mathf.Round((gameControllerScript.musicVolume + direction * volumeStep) / volumeStep) * volumeStep);
-		gameControllerScript.gc.AdjustMusicVolume(level, gameControllerScript.musicFadeFactor);
+		gameControllerScript.gc.AdjustMusicVolume(StepSetting(gameControllerScript.musicVolume, direction, volumeStep), gameControllerScript.musicFadeFactor);
 		PlayerPrefs.SetFloat("music", gameControllerScript.musicVolume);
 		DisplaySettings();
 	}
 
 	public void ChangeSensitivity(int direction){
-		float level = Mathf.Round((accelLookScript.sensitivity + direction * sensitivityStep) / sensitivityStep) * sensitivityStep;
-		accelLookScript.sensitivity = Mathf.Clamp(level, minSensitivity, maxSensitivity);
+		accelLookScript.sensitivity = Mathf.Clamp(StepSetting(accelLookScript.sensitivity, direction, sensitivityStep), minSensitivity, maxSensitivity);
 		PlayerPrefs.SetFloat("sensitivity", accelLookScript.sensitivity);
 		DisplaySettings();
 	}
@@ -479,34 +476,39 @@ public class menuControllerScript : MonoBehaviour {
 		CancelDialog();
 	}
 
-	public IEnumerator ShowDialog(GameObject dialog){
+	// Shows the dialog, waits until CancelDialog closes it, then hides it
+	IEnumerator WhileDialogOpen(System.Action<bool> show){
 		dialogOpen = true;
+		show(true);
+		while(dialogOpen) yield return null;
+		show(false);
+	}
+
+	public IEnumerator ShowDialog(GameObject dialog){
 		// The game hides the cursor on its way out of a maze; its buttons only take the mouse while it shows.
 		Screen.showCursor = true;
-		dialog.SetActiveRecursively(true);
-		while(dialogOpen) yield return null;
-		dialog.SetActiveRecursively(false);
+		return WhileDialogOpen(dialog.SetActiveRecursively);
 	}
 
 	public IEnumerator GameOverScreen(){
-		yield return StartCoroutine(ShowDialog(gameOverScreen));
+		return ShowDialog(gameOverScreen);
 	}
 
 	public IEnumerator GameCompleteScreen(){
-		yield return StartCoroutine(ShowDialog(gameCompleteScreen));
+		return ShowDialog(gameCompleteScreen);
 	}
 
 	public IEnumerator GameDemoCompleteScreen(){
-		yield return StartCoroutine(ShowDialog(gameDemoCompleteScreen));
+		return ShowDialog(gameDemoCompleteScreen);
 	}
 
 	public IEnumerator TutorialDialog(){
-		yield return StartCoroutine(ShowDialog(tutorialDialog));
+		return ShowDialog(tutorialDialog);
 	}
 
 	public IEnumerator EnableVersionDialog(){
 		versionText.text = gameControllerScript.versionMessage;
-		yield return StartCoroutine(ShowDialog(versionDialog));
+		return ShowDialog(versionDialog);
 	}
 
 	public void DownloadVersion(int argument){
@@ -520,17 +522,11 @@ public class menuControllerScript : MonoBehaviour {
 	}
 
 	public IEnumerator HiscoreDialog(){
-		dialogOpen = true;
-		hiscoreDialogScript.enabled = true;
-		while(dialogOpen) yield return null;
-		hiscoreDialogScript.enabled = false;
+		return WhileDialogOpen(state => hiscoreDialogScript.enabled = state);
 	}
 
 	public IEnumerator EnableLicenseInput(){
-		dialogOpen = true;
-		licenseDialog.enabled = true;
-		while(dialogOpen) yield return null;
-		licenseDialog.enabled = false;
+		return WhileDialogOpen(state => licenseDialog.enabled = state);
 	}
 
 	// Called by licenseValidate with a key it has checked. The key goes through licenseValidate's

@@ -115,7 +115,7 @@ public class serverController : MonoBehaviour
 		else
 		{
 			errorMessage = String.Empty;
-			responseData = (www.text != null) ? www.text : String.Empty;
+			responseData = www.text ?? String.Empty;
 		}
 	}
 }

@@ -28,8 +28,6 @@ public class GameData
 		this.dataDir = dataDir;
 	}
 
-	public string DataDir { get { return dataDir; } }
-
 	/// <summary>The version file's text, or null when there is none.</summary>
 	public string VersionFile()
 	{
@@ -81,8 +79,7 @@ public class GameData
 		if (!TryInt(Field(fields, "page"), out page) || !TryInt(Field(fields, "perpage"), out perPage) || page < 1 || perPage < 1)
 			return "bad page";
 		string map = Clean(Field(fields, "map"));
-		List<Score> scores = ReadScores().Where(s => s.map == map).ToList();
-		List<string> lines = scores.OrderByDescending(s => s.wave)
+		List<string> lines = ReadScores().Where(s => s.map == map).OrderByDescending(s => s.wave)
 			.Select(s => s.name + "\t" + s.wave.ToString(CultureInfo.InvariantCulture)).ToList();
 		return Paged(lines, page, perPage);
 	}

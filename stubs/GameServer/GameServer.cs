@@ -28,8 +28,6 @@ public class GameServer
 		data = new GameData(dataDir);
 	}
 
-	public string DataDir { get { return data.DataDir; } }
-
 	public int Port { get; private set; }
 
 	/// <summary>Listens on 127.0.0.1:port (0 = a free port) and returns the port.</summary>

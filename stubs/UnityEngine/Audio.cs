@@ -31,7 +31,7 @@ namespace UnityEngine
 		// Playback, which a copy made by Instantiate does not take over.
 		[NonSerialized] bool playing;
 		[NonSerialized] bool paused;
-		[NonSerialized] float started;		// realtimeSinceStartup at the clip's start
+		[NonSerialized] float startedAt;	// realtimeSinceStartup at the clip's start
 		[NonSerialized] float pausedAt;		// position kept by Pause
 		[NonSerialized] float oneShotsEnd;	// when the last PlayOneShot ends
 
@@ -49,12 +49,12 @@ namespace UnityEngine
 		{
 			get
 			{
-				float p = Now - started;
+				float p = Now - startedAt;
 				return looping && ClipLength > 0f ? p % ClipLength : p;
 			}
 		}
 
-		bool ClipPlaying { get { return playing && (looping || Now - started < ClipLength); } }
+		bool ClipPlaying { get { return playing && (looping || Now - startedAt < ClipLength); } }
 
 		// Switching looping off lets the current round finish.
 		public bool loop
@@ -62,7 +62,7 @@ namespace UnityEngine
 			get { return looping; }
 			set
 			{
-				if (ClipPlaying) started = Now - Position;
+				if (ClipPlaying) startedAt = Now - Position;
 				else playing = false;
 				looping = value;
 			}
@@ -74,7 +74,7 @@ namespace UnityEngine
 		public void Play()
 		{
 			if (!clip) return;
-			started = Now - (paused ? pausedAt : 0f);
+			startedAt = Now - (paused ? pausedAt : 0f);
 			playing = true;
 			paused = false;
 		}

@@ -47,7 +47,7 @@ namespace UnityEngine
 			if (destroyed) return;
 			if (this is Transform && go != null && !go.destroyed && !go.dying) { go.DestroyNow(); return; }
 			if (this is Behaviour) ((Behaviour)this).Deactivating();
-			if (this is MonoBehaviour) ((MonoBehaviour)this).Call("OnDestroy", null, false);
+			if (this is MonoBehaviour) ((MonoBehaviour)this).Call("OnDestroy", null);
 			if (go != null) go.components.Remove(this);
 			base.DestroyNow();
 		}
@@ -116,7 +116,7 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		internal override void Message(string name) { Call(name, null, false); }
+		internal override void Message(string name) { Call(name, null); }
 
 		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 		internal static MethodInfo FindMethod(Type type, string name)
@@ -133,7 +133,7 @@ namespace UnityEngine
 		internal bool HasMethod(string name) { return FindMethod(GetType(), name) != null; }
 
 		/// <summary>Calls a message by reflection; an IEnumerator result runs as a coroutine, an exception is printed.</summary>
-		internal bool Call(string name, object arg, bool withArg)
+		internal bool Call(string name, object arg)
 		{
 			MethodInfo m = FindMethod(GetType(), name);
 			if (m == null) return false;
@@ -157,7 +157,7 @@ namespace UnityEngine
 		// ---- coroutines ----
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
-			Coroutine c = new Coroutine(this, routine, null);
+			Coroutine c = new Coroutine(this, routine);
 			c.Step();
 			return c;
 		}
@@ -167,10 +167,7 @@ namespace UnityEngine
 			MethodInfo m = FindMethod(GetType(), methodName);
 			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
 			ParameterInfo[] ps = m.GetParameters();
-			IEnumerator routine = (IEnumerator)m.Invoke(this, ps.Length == 0 ? null : new object[] { ConvertArg(value, ps[0].ParameterType) });
-			Coroutine c = new Coroutine(this, routine, methodName);
-			c.Step();
-			return c;
+			return StartCoroutine((IEnumerator)m.Invoke(this, ps.Length == 0 ? null : new object[] { ConvertArg(value, ps[0].ParameterType) }));
 		}
 		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
 
@@ -186,7 +183,7 @@ namespace UnityEngine
 				if (i.time > Time.time || !invocations.Contains(i)) continue;
 				if (i.target.destroyed) { invocations.Remove(i); continue; }
 				if (i.repeat > 0) i.time += i.repeat; else invocations.Remove(i);
-				if (i.target.go.active && i.target.enabledSelf) i.target.Call(i.method, null, false);
+				if (i.target.go.active && i.target.enabledSelf) i.target.Call(i.method, null);
 			}
 		}
 	}
@@ -204,18 +201,16 @@ namespace UnityEngine
 	{
 		internal static readonly List<Coroutine> running = new List<Coroutine>();
 		internal readonly MonoBehaviour owner;
-		internal readonly string methodName;
 		readonly IEnumerator routine;
 		internal bool done;
 		object waitFor;
 		float resumeTime;
 		internal int fixedStepsSeen;
 
-		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			this.owner = owner;
 			this.routine = routine;
-			this.methodName = methodName;
 			if (routine == null) done = true;
 		}
 

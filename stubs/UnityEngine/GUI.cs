@@ -50,7 +50,7 @@ namespace UnityEngine
 	{
 		public static bool enabled = true;
 		public static bool changed;
-		public static Color color = Color.white, backgroundColor = Color.white, contentColor = Color.white;
+		public static Color backgroundColor = Color.white;
 
 		static readonly List<Vector2> groups = new List<Vector2>();
 		static int controlId;
@@ -65,7 +65,7 @@ namespace UnityEngine
 		{
 			enabled = true; changed = false; keyboardControl = 0; nextName = null; pendingFocus = null; focusedName = "";
 			names.Clear(); groups.Clear();
-			color = backgroundColor = contentColor = Color.white;
+			backgroundColor = Color.white;
 		}
 
 		/// <summary>Runs OnGUI of each behaviour once per input event of the frame, then once to repaint.</summary>
@@ -92,7 +92,7 @@ namespace UnityEngine
 					layoutY = 0;
 					enabled = true;
 					changed = false;
-					m.Call("OnGUI", null, false);
+					m.Call("OnGUI", null);
 				}
 				focusedName = names.ContainsKey(keyboardControl) ? names[keyboardControl] : "";
 			}

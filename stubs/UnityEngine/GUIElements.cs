@@ -10,11 +10,6 @@ namespace UnityEngine
 	{
 		// Whether a point in screen pixels (origin bottom left) lies on the element.
 		public virtual bool HitTest(Vector3 screenPosition) { return false; }
-
-		internal static bool Inside(Vector3 p, float x, float y, float w, float h)
-		{
-			return p.x >= x && p.x < x + w && p.y >= y && p.y < y + h;
-		}
 	}
 
 	public class GUITexture : GUIElement
@@ -31,7 +26,7 @@ namespace UnityEngine
 			float w = scale.x * Screen.width, h = scale.y * Screen.height;
 			float x = pos.x * Screen.width - w * 0.5f + pixelInset.x;
 			float y = pos.y * Screen.height - h * 0.5f + pixelInset.y;
-			return Inside(screenPosition, x, y, w + pixelInset.width, h + pixelInset.height);
+			return new Rect(x, y, w + pixelInset.width, h + pixelInset.height).Contains(screenPosition);
 		}
 	}
 
@@ -75,7 +70,7 @@ namespace UnityEngine
 			int column = (int)anchor % 3, row = (int)anchor / 3;
 			x -= column * w * 0.5f;
 			y -= (2 - row) * h * 0.5f;
-			return Inside(screenPosition, x, y, w, h);
+			return new Rect(x, y, w, h).Contains(screenPosition);
 		}
 	}
 }

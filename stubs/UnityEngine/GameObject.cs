@@ -18,8 +18,7 @@ namespace UnityEngine
 		Transform trans;
 
 		public GameObject() : this("New Game Object") {}
-		public GameObject(string name) : this(name, true) {}
-		internal GameObject(string name, bool withTransform)
+		public GameObject(string name)
 		{
 			this.name = name;
 			all.Add(this);
@@ -117,7 +116,7 @@ namespace UnityEngine
 		{
 			bool received = false;
 			foreach (Component c in components.ToArray())
-				if (c is MonoBehaviour && !c.destroyed) received |= ((MonoBehaviour)c).Call(methodName, value, true);
+				if (c is MonoBehaviour && !c.destroyed) received |= ((MonoBehaviour)c).Call(methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}

@@ -94,9 +94,9 @@ namespace UnityEngine
 				}
 			}
 		}
-		static void Send(string message)
+		static void Send(string message, object arg = null)
 		{
-			foreach (Behaviour b in Running()) if (b.Running && b is MonoBehaviour) ((MonoBehaviour)b).Call(message, null, false);
+			foreach (Behaviour b in Running()) if (b is MonoBehaviour) ((MonoBehaviour)b).Call(message, arg);
 		}
 		/// <summary>An update message; as in Unity, a script made during the frame gets its Start first.</summary>
 		static void SendUpdate(string message)
@@ -104,7 +104,7 @@ namespace UnityEngine
 			foreach (Behaviour b in Running())
 			{
 				if (!b.started && b.Running) { b.started = true; b.Message("Start"); }
-				if (b.Running && b is MonoBehaviour) ((MonoBehaviour)b).Call(message, null, false);
+				if (b.Running && b is MonoBehaviour) ((MonoBehaviour)b).Call(message, null);
 			}
 		}
 
@@ -171,16 +171,11 @@ namespace UnityEngine
 			Application.loadedLevel = level;
 			loadedLevels.Add(level);
 			Debug.Log("Loaded level " + level);
-			Time.levelLoadTime = Time.time;
 			deferAwake = true;
 			if (levelBuilder != null) levelBuilder(level);
 			FlushAwake();
 			deferAwake = false;
 			Send("OnLevelWasLoaded", level);
-		}
-		static void Send(string message, object arg)
-		{
-			foreach (Behaviour b in Running()) if (b is MonoBehaviour) ((MonoBehaviour)b).Call(message, arg, true);
 		}
 
 		internal static void RequestQuit() { quitRequested = true; }
@@ -208,7 +203,6 @@ namespace UnityEngine
 		public static float timeScale { get { return scale; } set { scale = Mathf.Max(0, value); } }
 		static float frameDelta;
 		internal static bool inFixedStep;
-		internal static float levelLoadTime;
 
 		internal static void Advance(float realDelta)
 		{
@@ -219,7 +213,7 @@ namespace UnityEngine
 		}
 		internal static void Reset()
 		{
-			time = 0; frameDelta = 0; realtimeSinceStartup = 0; frameCount = 0; levelLoadTime = 0;
+			time = 0; frameDelta = 0; realtimeSinceStartup = 0; frameCount = 0;
 			scale = 1; fixedDeltaTime = 0.02f; inFixedStep = false;
 		}
 	}

@@ -174,7 +174,7 @@ namespace UnityEngine
 
 		public bool Contains(Vector3 point)
 		{
-			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+			return Contains(new Vector2(point.x, point.y));
 		}
 
 		public static bool operator ==(Rect a, Rect b)

@@ -15,8 +15,7 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class)] public class ExecuteInEditMode : Attribute {}
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute
 	{
-		public Type m_Type0;
-		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+		public RequireComponent(Type requiredComponent) {}
 	}
 
 	public class Object
@@ -24,7 +23,6 @@ namespace UnityEngine
 		static int nextId = 1;
 		internal static readonly List<Object> live = new List<Object>();
 		internal bool destroyed;
-		internal bool destroyPending;
 		internal int id;
 		string objName = "";
 
@@ -55,7 +53,6 @@ namespace UnityEngine
 			Object copy = (Object)MemberwiseClone();
 			copy.id = nextId++;
 			copy.destroyed = false;
-			copy.destroyPending = false;
 			live.Add(copy);
 			return copy;
 		}
@@ -106,8 +103,9 @@ namespace UnityEngine
 		}
 		public static Object[] FindObjectsOfType(Type type)
 		{
+			// Nothing in the loop makes or destroys an object, so live is read without a copy.
 			List<Object> found = new List<Object>();
-			foreach (Object o in live.ToArray())
+			foreach (Object o in live)
 			{
 				if (o.destroyed || !type.IsInstanceOfType(o)) continue;
 				GameObject go = o as GameObject;
@@ -152,7 +150,7 @@ namespace UnityEngine
 			// Objects and components first, so that references can be pointed at the copies.
 			foreach (GameObject o in originals)
 			{
-				GameObject c = new GameObject(o.name, true);
+				GameObject c = new GameObject(o.name);
 				c.tag = o.tag;
 				c.layer = o.layer;
 				c.activeSelf = o.activeSelf;

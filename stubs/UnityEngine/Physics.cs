@@ -40,11 +40,7 @@ namespace UnityEngine
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
 		/// <summary>The point of the collider nearest to p (p itself when inside).</summary>
-		internal virtual Vector3 ClosestPoint(Vector3 p)
-		{
-			Bounds b = bounds;
-			return Vector3.Max(b.min, Vector3.Min(b.max, p));
-		}
+		internal virtual Vector3 ClosestPoint(Vector3 p) { return ClosestPointOnBounds(p); }
 		public Vector3 ClosestPointOnBounds(Vector3 position)
 		{
 			Bounds b = bounds;
@@ -53,7 +49,8 @@ namespace UnityEngine
 		/// <summary>Distance along the ray to the surface, or -1.</summary>
 		internal virtual float Intersect(Vector3 origin, Vector3 dir, out Vector3 normal)
 		{
-			return IntersectBox(new Bounds(Vector3.zero, bounds.size), bounds.center, Quaternion.identity, Vector3.one, origin, dir, out normal);
+			Bounds b = bounds;
+			return IntersectBox(new Bounds(Vector3.zero, b.size), b.center, Quaternion.identity, Vector3.one, origin, dir, out normal);
 		}
 
 		/// <summary>Ray against a box given in a local frame (center, rotation, scale), slab method.</summary>
@@ -157,10 +154,8 @@ namespace UnityEngine
 		{
 			Vector3 axis = Vector3.zero;
 			axis[direction] = 1;
-			float half = Mathf.Max(0, height * 0.5f - radius);
-			Vector3 s = transform.lossyScale;
-			float r = radius, scaleAlong = Mathf.Abs(s[direction]);
-			half = Mathf.Max(0, height * 0.5f * scaleAlong - WorldRadius) / Mathf.Max(scaleAlong, 1e-6f);
+			float scaleAlong = Mathf.Abs(transform.lossyScale[direction]);
+			float half = Mathf.Max(0, height * 0.5f * scaleAlong - WorldRadius) / Mathf.Max(scaleAlong, 1e-6f);
 			a = transform.TransformPoint(center + axis * half);
 			b = transform.TransformPoint(center - axis * half);
 		}
@@ -400,6 +395,9 @@ namespace UnityEngine
 		{
 			foreach (Rigidbody r in Object.FindObjectsOfType(typeof(Rigidbody)).Cast<Rigidbody>()) r.Step(dt);
 			Collider[] all = Colliders(AllLayers).ToArray();
+			// Each collider's body and bounds, taken once for all the pairs it is in.
+			Rigidbody[] bodies = all.Select(c => c.attachedRigidbody).ToArray();
+			Bounds[] boxes = all.Select(c => c.bounds).ToArray();
 			HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
 			for (int i = 0; i < all.Length; i++)
 			{
@@ -407,10 +405,10 @@ namespace UnityEngine
 				{
 					Collider a = all[i], b = all[j];
 					if (!a.isTrigger && !b.isTrigger) continue;
-					Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+					Rigidbody ra = bodies[i], rb = bodies[j];
 					if (ra == null && rb == null) continue;
 					if (ra != null && ra == rb) continue;
-					if (!a.bounds.Intersects(b.bounds) || !Overlap(a, b)) continue;
+					if (!boxes[i].Intersects(boxes[j]) || !Overlap(a, b)) continue;
 					now.Add(a.id < b.id ? (a, b) : (b, a));
 				}
 			}

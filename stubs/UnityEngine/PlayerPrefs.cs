@@ -41,8 +41,9 @@ namespace UnityEngine
 		{
 			values.Clear();
 			loaded = true;
-			if (!File.Exists(path)) return;
-			foreach (string line in File.ReadAllLines(path))
+			string file = path;
+			if (!File.Exists(file)) return;
+			foreach (string line in File.ReadAllLines(file))
 			{
 				string[] f = line.Split('\t');
 				if (f.Length != 3) continue;
@@ -54,7 +55,8 @@ namespace UnityEngine
 		}
 		public static void Save()
 		{
-			string dir = Path.GetDirectoryName(path);
+			string file = path;
+			string dir = Path.GetDirectoryName(file);
 			if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
 			StringBuilder b = new StringBuilder();
 			foreach (KeyValuePair<string, object> kv in values)
@@ -63,7 +65,7 @@ namespace UnityEngine
 				string v = kv.Value is float ? ((float)kv.Value).ToString("R", CultureInfo.InvariantCulture) : kv.Value is int ? ((int)kv.Value).ToString(CultureInfo.InvariantCulture) : Escape((string)kv.Value);
 				b.Append(type).Append('\t').Append(Escape(kv.Key)).Append('\t').Append(v).Append('\n');
 			}
-			File.WriteAllText(path, b.ToString());
+			File.WriteAllText(file, b.ToString());
 		}
 		static void Ensure() { if (!loaded) Load(); }
 		static void Set(string key, object value) { Ensure(); values[key] = value; Save(); }

@@ -87,29 +87,14 @@ namespace UnityEngine
 
 	public class ParticleRenderer : Renderer {}
 
+	// Nothing reads a line's points, widths or colours back, so none are kept.
 	public class LineRenderer : Renderer
 	{
-		Vector3[] positions = new Vector3[2];
-		float startWidth = 1f, endWidth = 1f;
-		Color startColor = Color.white, endColor = Color.white;
+		public void SetPosition(int index, Vector3 position) {}
 
-		public void SetPosition(int index, Vector3 position)
-		{
-			if (index >= positions.Length) Array.Resize(ref positions, index + 1);
-			positions[index] = position;
-		}
+		public void SetWidth(float start, float end) {}
 
-		public void SetWidth(float start, float end)
-		{
-			startWidth = start;
-			endWidth = end;
-		}
-
-		public void SetColors(Color start, Color end)
-		{
-			startColor = start;
-			endColor = end;
-		}
+		public void SetColors(Color start, Color end) {}
 	}
 
 	public class TrailRenderer : Renderer
@@ -254,28 +239,16 @@ namespace UnityEngine
 
 	public enum TextureFormat { ARGB32 = 5 }
 
+	// Nothing reads a texture's pixels back, so none are kept.
 	public class Texture2D : Texture
 	{
-		Color[] pixels;
-
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
 		{
 			this.width = width;
 			this.height = height;
-			pixels = new Color[width * height];
 		}
 
-		protected internal override Object CloneForInstantiate()
-		{
-			Texture2D copy = (Texture2D)base.CloneForInstantiate();
-			copy.pixels = (Color[])pixels.Clone();
-			return copy;
-		}
-
-		public void SetPixel(int x, int y, Color color)
-		{
-			if (x >= 0 && x < width && y >= 0 && y < height) pixels[y * width + x] = color;
-		}
+		public void SetPixel(int x, int y, Color color) {}
 
 		public void Apply() {}
 	}
