@@ -807,9 +807,9 @@ public class MazeGenerator : MonoBehaviour {
 				if ( OnPath(junX + xSteps[ReverseDirectionIndex(directionIndex)], junZ + zSteps[ReverseDirectionIndex(directionIndex)])) { // if there is an in on the opposite width, it is the longer pipe (3way L), else it has to be (3way T)
 					
 					// If the opposite side is path, the minority branch lies on the straight run,
-					// which makes the junction an L. The outlet is then chosen by the junction's
-					// in/out balance.
-					outPathIndex = ReverseDirectionIndex( (ReverseDirectionIndex(directionIndex) + pathDirection[junIndex] + 4 - 2) % 4);
+					// which makes the junction an L. The outlet is the side branch that is there.
+					outPathIndex = (directionIndex + 1) % 4;
+					if ( !OnPath(junX + xSteps[outPathIndex], junZ + zSteps[outPathIndex]) ) outPathIndex = (directionIndex + 3) % 4;
 
 					pathMap[junIndex] = path3WayL;
 

@@ -48,6 +48,13 @@ public class EditorTests : GameTest
 		Assert.True(sceneControllerScript.mazeInfo.MazeValid());
 		foreach (int cell in new[] { 64, 65, Start, 82 }) Assert.True(MazeGenerator.gridPath[cell]);
 		Assert.Equal(map.Count(c => "pse".IndexOf(c) >= 0), MazeGenerator.gridPath.Count(p => p));
+		// A tower is bought on one of its build cells
+		Until(() => sceneControllerScript.startWave);
+		SceneBuilder.ClickCell(55);
+		Assert.True(s.sc.buyButtons[0].buttonActive);
+		SceneBuilder.Click(s.sc.buyButtons[0]);
+		Host.Run(0.2f);
+		Assert.True(sceneControllerScript.gridOccupied[55]);
 	}
 
 	[Fact]

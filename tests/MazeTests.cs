@@ -10,6 +10,11 @@ public class MazeTests : GameTest
 	// A junction whose three branches all run to ends, and a start beside a fourth end: it can't be traced.
 	const string ThreeEnds = "bbbbbbbbbbbbbebbbbbbbbpbbbbbepppppebbbbbbbbbbbbbbbbbbbbbsebbbbbbbbbbbbbbbbbbbbbbbbbbbbbbbb";
 
+	// From the start at 70 the path runs north past a junction at 52, whose branch leaves to one side
+	// (west, to an end at 46), on to the end at 20.
+	const string SideBranch = "bbbbbbbbbbbbbbbbbbbbepppppbbbbbbbbpbbbbbbbbpbbeppppppbbbbbbbbpbbbbbbbbsbbbbbbbbbbbbbbbbbbb";
+
+	static string Mirror(string map) { return string.Concat(Enumerable.Range(0, 10).Select(r => new string(map.Substring(r * 9, 9).Reverse().ToArray()))); }
 	static int Cells(string map, char c) { return map.Count(x => x == c); }
 	static int CountNamed(string name) { return Object.FindObjectsOfType(typeof(Transform)).Count(t => ((Transform)t).name == name); }
 
@@ -98,6 +103,34 @@ public class MazeTests : GameTest
 		Assert.Equal(2, MazeGenerator.numEndPoints);
 		Assert.True(mi.MazeValid());
 		AssertOrderFallsTowardTheEnds(Fork);
+	}
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void EnemiesAtASideBranchLeaveByBothEnds(bool mirrored)
+	{
+		string map = mirrored ? Mirror(SideBranch) : SideBranch;
+		PlayerPrefs.SetString("myMaze", map);
+		SceneObjects s = SceneBuilder.ToMazeMenu(scene =>
+		{
+			mazeInfoScript user = scene.mazes[MazeGenerator.userMazeIndex];
+			user.waveList = new waveScript[0];
+			SceneBuilder.Wave(user, SceneBuilder.Enemy("mechBastoidBehavior", 10, 8, "mech"));
+		});
+		SceneBuilder.Play(MazeGenerator.userMazeIndex, menuControllerScript.originalModeIndex);
+		Until(() => sceneControllerScript.startWave);
+		SceneBuilder.Click(s.menu.startButton);
+		// The cell each enemy was last seen alive on
+		Dictionary<Pathwalk, int> lastCell = new Dictionary<Pathwalk, int>();
+		Until(() =>
+		{
+			foreach (Pathwalk p in Object.FindObjectsOfType(typeof(Pathwalk)).Cast<Pathwalk>().Where(p => p.objectAlive))
+				lastCell[p] = s.generator.IndexWorldPosition(p.transform.position);
+			return lastCell.Count == 10 && lastCell.Keys.All(p => !p.objectAlive);
+		}, 60);
+		Assert.All(lastCell.Values, cell => Assert.Equal('e', map[cell]));
+		Assert.Equal(2, lastCell.Values.Distinct().Count());
 	}
 
 	[Fact]

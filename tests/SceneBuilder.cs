@@ -42,6 +42,7 @@ public static class SceneBuilder
 	public const int GroundLayer = 8;		// castMask: the board and the towers
 	public const int EnemyLayer = 9;
 	public const int WallLayer = 10;
+	public const int BuildLayer = 11;	// a user maze's build cells, outside castMask
 	public const int ButtonLayer = 13;	// LevelLoadFade.buttonLayer
 	/// <summary>One grid cell is one unit: the ground mark rests at (-4, 0, -4.5) on the board. The grid's
 	/// spacing comes out negative on both axes, so that the path markers (turned by grid directions) point
@@ -328,7 +329,7 @@ public static class SceneBuilder
 		GameObject info = Obj("info graphic");
 		Obj("label", info.transform).AddComponent<TextMesh>();
 		g.infoGraphic = Host.Prefab(info).transform;
-		g.buildCollider = Host.Prefab(CellCollider("build collider", GroundLayer)).transform;
+		g.buildCollider = Host.Prefab(CellCollider("build collider", BuildLayer)).transform;
 		g.pathCollider = Host.Prefab(CellCollider("path collider", WallLayer)).transform;
 		g.mazeColors = new Color[] { Color.gray, Color.red, Color.green, Color.blue, Color.yellow, Color.cyan, Color.magenta, Color.white };
 		g.customBkgMaterial = Mat("custom background", Color.black);
@@ -521,6 +522,7 @@ public static class SceneBuilder
 			b.mazeButtons[i] = mb.gameObject;
 			b.mazeButtonScripts[i] = mb;
 			b.mazeGraphicsObj[i] = MazeGraphics("browser maze graphics " + i).transform;
+			b.mazeGraphicsObj[i].GetComponent<mazeGraphicsScript>().generateGraphics = true;
 			b.markerList[i] = Obj("browser marker " + i, w.transform, new Vector3(0, 0, 0)).transform;
 		}
 		b.prevButton = MenuButton(s, "Browser Previous", w.transform, new Vector3(0.4f, 0.1f, 3), "MazeBrowserPage", -1);

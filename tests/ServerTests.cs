@@ -255,11 +255,13 @@ public class ServerTests : GameTest
 		Assert.Equal("High Wave: 20", b.mazeButtonScripts[1].secondaryText.text);
 		Assert.Equal(new[] { "Spiral", "Top player:  Ada", "3 records found for this maze" },
 			new[] { b.mazeButtonScripts[1].boxControl.description, b.mazeButtonScripts[1].boxControl.line2, b.mazeButtonScripts[1].boxControl.line3 });
-		// A preview of each listed maze on its marker, built from its map (a light on each end)
+		// A preview of each listed maze on its marker, built from its map (its cells, a light on each end)
 		for (int i = 0; i < mazeBrowser.maxPerPage; i++)
 		{
 			Assert.Equal(1, b.markerList[i].childCount);
 			mazeGraphicsScript preview = b.markerList[i].GetChild(0).GetComponent<mazeGraphicsScript>();
+			foreach (string cell in new[] { "path", "start", "end" })
+				Assert.Equal(sharedMazes[i][1].Count(c => c == cell[0]), preview.gameObject.GetComponentsInChildren<Transform>().Count(t => t.name == cell + " graphic(Clone)"));
 			Assert.Equal(sharedMazes[i][1].Count(c => c == 'e'), preview.leakLights.Length);
 			Assert.True(preview.spawnLight);
 		}
