@@ -33,6 +33,14 @@ public class InfoTests : GameTest
 		Host.Run(0.2f);
 	}
 
+	/// <summary>The tower box's lines: the tower's cost (as priced), damage and rate, as Damage's tables hold them.</summary>
+	static void AssertTowerInfo(int attackNumber, int cost)
+	{
+		Assert.Equal(cost, Damage.towerCost[attackNumber]);
+		Assert.Equal(new[] { "Cost: " + currencyScript.currSymbol + cost, "Damage: " + Damage.damageMatrix[attackNumber], "Rate: " + Damage.attackInterval[attackNumber] },
+			new[] { Line(1), Line(2), Line(3) });
+	}
+
 	/// <summary>Moves the mouse there and lets the box follow (a box is swapped in two frames after it is asked for).</summary>
 	static void Hover(Vector3 screenPoint)
 	{
@@ -49,12 +57,18 @@ public class InfoTests : GameTest
 	}
 
 	/// <summary>A maze (the easy one unless asked) in original mode, its countdown the given seconds, its initial
-	/// credit as given, two waves of Mech(), one of them the boss wave (the second unless asked); runs until
+	/// credit as given, its upgrade prices (Damage.upgrades) as given else the default table, two waves of Mech(), one of them the boss wave (the second unless asked); runs until
 	/// wave 1 waits for its start.</summary>
-	static SceneObjects Playing(float countdown, bool firstIsBoss = false, int mazeIndex = Easy, int credit = 15)
+	static SceneObjects Playing(float countdown, bool firstIsBoss = false, int mazeIndex = Easy, int credit = 15, int[] upgrades = null)
 	{
 		SceneObjects s = SceneBuilder.ToMazeMenu(scene =>
 		{
+			if (upgrades != null)
+			{
+				Damage prices = (Damage)Object.FindObjectOfType(typeof(Damage));
+				prices.useDefault = false;
+				prices.upgrades = upgrades;
+			}
 			mazeInfoScript maze = scene.mazes[mazeIndex];
 			maze.countdownTime = countdown;
 			maze.initialCredit = credit;
@@ -87,15 +101,15 @@ public class InfoTests : GameTest
 		Assert.Equal("2", cd.staticText.text);
 		Assert.True(alarm.gameObject.active && alarm.alarmAudio.isPlaying, "the boss wave's alarm sounds");
 
-		// Over a ring button its box shows, the logo turning; back over the board, the wave's box
+		// The selected cell's box shows, the logo turning; over a ring button its box; back over the board, the wave's box
 		SceneBuilder.ClickCell(BuildCell);
 		Assert.Equal("Build", Line(0));
-		buttonScript turret = s.sc.buyButtons[0];
-		Hover(SceneBuilder.ScreenPoint(turret.buttonGraphics));
-		Assert.Equal("Turret", Line(0));
 		Quaternion logo = typewriterText.tt.logoControl.transform.rotation;
 		Host.Frame();
 		Assert.True(typewriterText.tt.logoControl.enabled && Quaternion.Angle(logo, typewriterText.tt.logoControl.transform.rotation) > 1, "the logo turns");
+		buttonScript turret = s.sc.buyButtons[0];
+		Hover(SceneBuilder.ScreenPoint(turret.buttonGraphics));
+		Assert.Equal("Turret 0", Line(0));
 		Hover(offBoard);
 		Assert.Equal("mech", Line(0));
 		Assert.False(typewriterText.tt.logoControl.enabled);
@@ -133,7 +147,7 @@ public class InfoTests : GameTest
 	[Fact]
 	public void TheBoxShowsTheRingButtonOrItsRefusalOverTheSelectedCellATowerUnderTheMouseAndElseTheWave()
 	{
-		SceneObjects s = Playing(30, mazeIndex: Hard, credit: 1000);
+		SceneObjects s = Playing(30, mazeIndex: Hard, credit: 1000, upgrades: new[] { 7, 70, 700, 7000, 11, 110, 1100, 31, 310, 3100, 41, 410, 4100, 21, 210, 2100, 27, 270, 2700 });
 		Until(() => sceneControllerScript.displayCredit == 1000);
 		buttonScript turret = s.sc.buyButtons[0], silo = s.sc.buyButtons[5];
 
@@ -142,7 +156,8 @@ public class InfoTests : GameTest
 		Hover(SceneBuilder.ScreenPoint(turret.buttonGraphics));
 		Assert.Equal(new[] { "Turret", "Not here" }, new[] { Line(0), Line(2) });
 		Hover(SceneBuilder.ScreenPoint(silo.buttonGraphics));
-		Assert.Equal(new[] { "Silo", "" }, new[] { Line(0), Line(2) });
+		Assert.Equal("Silo 10", Line(0));
+		AssertTowerInfo(10, 41);
 		Hover(offBoard);
 		Assert.Equal("mech", Line(0));
 
@@ -152,6 +167,7 @@ public class InfoTests : GameTest
 		Assert.Equal("mech", Line(0));
 		Hover(SceneBuilder.CellScreenPoint(HardBuildCell));
 		Assert.Equal("Turret 0", Line(0));
+		AssertTowerInfo(0, 7);
 		Hover(SceneBuilder.CellScreenPoint(HardBuildCell + 2));
 		Assert.Equal("mech", Line(0));
 		// Selected, the empty cell shows the build box
@@ -180,14 +196,14 @@ public class InfoTests : GameTest
 		Host.Run(0.3f);
 		Hover(SceneBuilder.ScreenPoint(s.sc.buyButtons[0].buttonGraphics));
 		// The box is swapped: the old line moves out, keeping its width, and fades as the new one comes in
-		Assert.Equal("Turret", Line(0));
+		Assert.Equal("Turret 0", Line(0));
 		Assert.Equal("Build", tt.fieldOut[0].text);
 		Assert.Equal(1, tt.nameTransformIn.localScale.x);
 		Host.Run(tt.fadeTime);
 		Hover(offBoard);
 		Host.Frame();
 		Assert.Equal("long named mech mark 22", Line(0));
-		Assert.Equal("Turret", tt.fieldOut[0].text);
+		Assert.Equal("Turret 0", tt.fieldOut[0].text);
 		float alphaIn = tt.fieldInMaterial[0].color.a, alphaOut = tt.fieldOutMaterial[0].color.a;
 		Assert.InRange(alphaIn, 0.01f, 0.99f);
 		Assert.Equal(1 - alphaIn, alphaOut, 2);

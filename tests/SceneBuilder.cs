@@ -662,6 +662,7 @@ public static class SceneBuilder
 			int t = buyTowers[n];
 			string type = t == Damage.electricA ? "elecButtonScript" : t == 10 ? "siloButtonScript" : "meleeButtonScript";
 			buttonScript b = RingButton(sc.buyButtonObject, n, 6, type, TowerName(t));
+			b.displayBox = TowerBox(t);
 			towerInfo info = s.towers[t].GetComponent<towerInfo>();
 			if (type == "meleeButtonScript")
 			{
@@ -1001,6 +1002,17 @@ public static class SceneBuilder
 		return "Electric";
 	}
 
+	/// <summary>A tower's info box prefab (towerInfoBox: its name, then cost, damage and rate from Damage's tables).</summary>
+	static GameObject TowerBox(int attackNumber)
+	{
+		GameObject go = Obj(TowerName(attackNumber) + " " + attackNumber + " box");
+		towerInfoBox b = Add<towerInfoBox>(go);
+		b.towerName = TowerName(attackNumber) + " " + attackNumber;
+		b.attackNumber = attackNumber;
+		b.description = TowerName(attackNumber) + " tower";
+		return Host.Prefab(go);
+	}
+
 	/// <summary>Each family's first attack number; a family's levels follow it (turret has four).</summary>
 	public static readonly int[] familyStart = { 0, 4, 7, 10, 13, 16 };
 
@@ -1137,7 +1149,7 @@ public static class SceneBuilder
 		t.towerRenderers = new[] { body };
 		t.fpsTransform = fps.transform;
 		t.lights = new[] { Obj("tower light", go.transform).AddComponent<Light>() };
-		t.displayBox = Box(family + " " + attackNumber);
+		t.displayBox = TowerBox(attackNumber);
 		t.ustBoxes = new[] { Box("Sell " + family), Box("Upgrade " + family), Box("First Person") };
 		// The next level of a family is its upgrade (set once the family's prefabs exist).
 		if (attackNumber > 0 && Array.IndexOf(familyStart, attackNumber) < 0)
@@ -1145,6 +1157,7 @@ public static class SceneBuilder
 			towerInfo below = s.towers[attackNumber - 1].GetComponent<towerInfo>();
 			below.canUpgrade = true;
 			below.upgradeTower = go;
+			below.ustBoxes[1] = TowerBox(attackNumber);
 		}
 		return Host.Prefab(go);
 	}
