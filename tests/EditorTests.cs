@@ -50,10 +50,7 @@ public class EditorTests : GameTest
 		Assert.Equal(map.Count(c => "pse".IndexOf(c) >= 0), MazeGenerator.gridPath.Count(p => p));
 		// A tower is bought on one of its build cells
 		Until(() => sceneControllerScript.startWave);
-		SceneBuilder.ClickCell(55);
-		Assert.True(s.sc.buyButtons[0].buttonActive);
-		SceneBuilder.Click(s.sc.buyButtons[0]);
-		Host.Run(0.2f);
+		TowerTests.Ring(55, s.sc.buyButtons[0]);
 		Assert.True(sceneControllerScript.gridOccupied[55]);
 	}
 

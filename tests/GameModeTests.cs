@@ -5,14 +5,13 @@ using Xunit;
 // Jobs 6 (original mode) and 7 (unlimited mode), played in the demo, as every install without a key is.
 public class GameModeTests : GameTest
 {
-	static Pathwalk[] Walkers() { return Object.FindObjectsOfType(typeof(Pathwalk)).Cast<Pathwalk>().Where(p => p.objectAlive).ToArray(); }
 
 	/// <summary>Runs until the condition holds, checking each frame that every enemy is on the path.</summary>
 	static void PlayUntil(System.Func<bool> condition, float seconds = 60)
 	{
 		Assert.True(Host.RunUntil(() =>
 		{
-			foreach (Pathwalk p in Walkers()) Assert.True(MazeGenerator.gridPath[MazeGenerator.mg.IndexWorldPosition(p.transform.position)], "enemy on the path");
+			foreach (Pathwalk p in TowerTests.Walkers()) Assert.True(MazeGenerator.gridPath[MazeGenerator.mg.IndexWorldPosition(p.transform.position)], "enemy on the path");
 			return condition();
 		}, seconds), "timed out");
 	}
@@ -35,17 +34,17 @@ public class GameModeTests : GameTest
 		PlayUntil(() => sceneControllerScript.startWave);
 		Assert.Equal("1/3", s.sc.waveInd.text);
 		SceneBuilder.Click(s.menu.startButton);
-		PlayUntil(() => Walkers().Length > 0);
-		Assert.Equal("mech(Clone)", Walkers()[0].name);
-		Assert.True((Walkers()[0].transform.position - start).magnitude < 0.5f, "spawned at the start");
+		PlayUntil(() => TowerTests.Walkers().Length > 0);
+		Assert.Equal("mech(Clone)", TowerTests.Walkers()[0].name);
+		Assert.True((TowerTests.Walkers()[0].transform.position - start).magnitude < 0.5f, "spawned at the start");
 		PlayUntil(() => sceneControllerScript.lives == 1);
 		Assert.Equal("1", s.sc.livesIndicator.text);
 
 		PlayUntil(() => sceneControllerScript.startWave);
 		Assert.Equal("2/3", s.sc.waveInd.text);
 		SceneBuilder.Click(s.menu.startButton);
-		PlayUntil(() => Walkers().Length > 0);
-		Assert.Equal("scout(Clone)", Walkers()[0].name);
+		PlayUntil(() => TowerTests.Walkers().Length > 0);
+		Assert.Equal("scout(Clone)", TowerTests.Walkers()[0].name);
 		PlayUntil(() => s.menu.gameOverScreen.active);
 		Assert.Equal(0, sceneControllerScript.lives);
 		Assert.False(sceneControllerScript.playing);
@@ -54,7 +53,7 @@ public class GameModeTests : GameTest
 		SceneBuilder.Press(KeyCode.Return);	// the cursor is hidden over the end screens
 		SceneBuilder.ToMenu();
 		Assert.True(s.menu.mazeSelectionMenu.active);
-		Assert.Empty(Walkers());
+		Assert.Empty(TowerTests.Walkers());
 	}
 
 	[Fact]
@@ -73,7 +72,7 @@ public class GameModeTests : GameTest
 			PlayUntil(() => sceneControllerScript.startWave);
 			Assert.Equal(wave.ToString(), s.sc.waveInd.text);
 			SceneBuilder.Click(s.menu.startButton);
-			PlayUntil(() => Walkers().Length > 0);
+			PlayUntil(() => TowerTests.Walkers().Length > 0);
 		}
 		PlayUntil(() => s.menu.gameDemoCompleteScreen.active);
 		Assert.Equal(s.sc.demoWaveNum - 1, PlayerPrefs.GetInt("Easy MazeUnlimited"));

@@ -14,7 +14,6 @@ public class InfoTests : GameTest
 	const int BuildCell = 20;	// build cells of the easy maze, next to the path (so is BuildCell + 2)
 	const int HardBuildCell = 21, FarCell = 0;	// build cells of the hard maze, next to the path (so is + 2) and touching none
 
-	static Pathwalk[] Walkers() { return Object.FindObjectsOfType(typeof(Pathwalk)).Cast<Pathwalk>().Where(p => p.objectAlive).ToArray(); }
 	static creditIndScript[] Labels() { return Object.FindObjectsOfType(typeof(creditIndScript)).Cast<creditIndScript>().ToArray(); }
 	static string Line(int n) { return typewriterText.tt.fieldIn[n].text; }
 	static int Number(string text) { return int.Parse(new string(text.Where(char.IsDigit).ToArray())); }
@@ -23,15 +22,6 @@ public class InfoTests : GameTest
 	static readonly Vector3 offBoard = new Vector3(40, 384, 0);
 
 	static bool SameHue(Color a, Color b) { return a.r == b.r && a.g == b.g && a.b == b.b; }
-
-	/// <summary>Opens the ring on a cell and clicks a buy button.</summary>
-	static void Buy(int cell, buttonScript button)
-	{
-		SceneBuilder.ClickCell(cell);
-		Assert.True(button.buttonActive, button.name + " active");
-		SceneBuilder.Click(button);
-		Host.Run(0.2f);
-	}
 
 	/// <summary>The tower box's lines: the tower's cost (as priced), damage and rate, as Damage's tables hold them.</summary>
 	static void AssertTowerInfo(int attackNumber, int cost)
@@ -115,9 +105,9 @@ public class InfoTests : GameTest
 		Assert.False(typewriterText.tt.logoControl.enabled);
 
 		// The count reaches zero and starts the wave: the enemies come with the HP shown, a health bar each
-		Until(() => Walkers().Length > 0, 5);
+		Until(() => TowerTests.Walkers().Length > 0, 5);
 		Assert.False(sceneControllerScript.startWave);
-		Pathwalk enemy = Walkers()[0];
+		Pathwalk enemy = TowerTests.Walkers()[0];
 		Healthbar bar = enemy.healthbar;
 		Assert.Equal(hp, Number(bar.textInd.text));
 		float fullWidth = bar.healthBar.pixelInset.width;
@@ -162,7 +152,7 @@ public class InfoTests : GameTest
 		Assert.Equal("mech", Line(0));
 
 		// A tower under the mouse shows its own box, an empty cell the wave's
-		Buy(HardBuildCell, turret);
+		TowerTests.Ring(HardBuildCell, turret);
 		Hover(offBoard);
 		Assert.Equal("mech", Line(0));
 		Hover(SceneBuilder.CellScreenPoint(HardBuildCell));
@@ -234,7 +224,7 @@ public class InfoTests : GameTest
 		Until(() => !sceneControllerScript.startWave, 5);
 		Assert.InRange(Time.realtimeSinceStartup - resumed, 1.7f, 2.1f);
 		Assert.Equal("0", cd.staticText.text);
-		Until(() => Walkers().Length > 0, 3);
+		Until(() => TowerTests.Walkers().Length > 0, 3);
 		Host.Run(0.5f);
 		Assert.False(cd.staticText.enabled, "the count is put away");
 
@@ -258,7 +248,7 @@ public class InfoTests : GameTest
 
 		// Wave 1 is a normal wave
 		Assert.False(alarm.gameObject.active);
-		Until(() => Walkers().Length > 0, 3);
+		Until(() => TowerTests.Walkers().Length > 0, 3);
 		Assert.False(alarm.gameObject.active);
 
 		// Wave 2, the boss: the alarm sounds at the start, its light up to lightIntensity over fadeTime, turning
@@ -289,7 +279,7 @@ public class InfoTests : GameTest
 	{
 		SceneObjects s = Playing(30, credit: 1000);
 		Until(() => sceneControllerScript.displayCredit == 1000);
-		Buy(BuildCell, s.sc.buyButtons[0]);
+		TowerTests.Ring(BuildCell, s.sc.buyButtons[0]);
 		creditIndScript bought = Labels().Single();
 		Assert.Equal("-" + Damage.towerCost[0], bought.thisText.text);
 		Assert.True(SameHue(bought.negativeMaterial.color, bought.thisText.material.color), "a loss's colour");
@@ -303,8 +293,8 @@ public class InfoTests : GameTest
 
 		// A kill's label, in the game's time, holds through a pause
 		SceneBuilder.Click(s.menu.startButton);
-		Until(() => Walkers().Length > 0, 5);
-		Pathwalk enemy = Walkers()[0];
+		Until(() => TowerTests.Walkers().Length > 0, 5);
+		Pathwalk enemy = TowerTests.Walkers()[0];
 		enemy.ApplyDamage(100000, 0, enemy.transform.position, 0, 0);
 		Host.Frame();
 		creditIndScript killed = Labels().Single();
@@ -316,7 +306,7 @@ public class InfoTests : GameTest
 		Assert.True(killed, "held by the pause");
 		Assert.Equal(held, killed.thisTransform.position);
 		// A purchase's label runs on while paused
-		Buy(BuildCell + 2, s.sc.buyButtons[0]);
+		TowerTests.Ring(BuildCell + 2, s.sc.buyButtons[0]);
 		creditIndScript boughtPaused = Labels().Single(l => l != killed);
 		Host.Run(boughtPaused.fadeTime);
 		Assert.False(boughtPaused);
@@ -330,8 +320,8 @@ public class InfoTests : GameTest
 	public void HealthBarsShowAsSetHideBehindTheCameraAndKeepASliverToTheEnd()
 	{
 		Playing(0.5f);
-		Until(() => Walkers().Length == 1, 3);
-		Healthbar first = Walkers()[0].healthbar;
+		Until(() => TowerTests.Walkers().Length == 1, 3);
+		Healthbar first = TowerTests.Walkers()[0].healthbar;
 		Until(() => first.transform.position != Vector3.zero, 1);	// following its enemy
 		// Healthbar.showing 0 (each game starts so) keeps the bars hidden
 		Assert.False(first.healthBar.enabled || first.bkgBar.enabled || first.textInd.enabled);
@@ -339,8 +329,8 @@ public class InfoTests : GameTest
 		SceneBuilder.Click(SceneBuilder.Scene.Button("HealthButton"));
 		SceneBuilder.Click(SceneBuilder.Scene.Button("HealthButton"));
 		Assert.Equal(2, Healthbar.showing);
-		Until(() => Walkers().Length == 2, 3);
-		Pathwalk enemy = Walkers().Single(w => w.healthbar != first);
+		Until(() => TowerTests.Walkers().Length == 2, 3);
+		Pathwalk enemy = TowerTests.Walkers().Single(w => w.healthbar != first);
 		Healthbar bar = enemy.healthbar;
 		Until(() => bar.transform.position != Vector3.zero, 1);
 		Assert.True(bar.healthBar.enabled && bar.bkgBar.enabled && bar.textInd.enabled && bar.textOutline.All(t => t.enabled));

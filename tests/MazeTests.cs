@@ -125,7 +125,7 @@ public class MazeTests : GameTest
 		Dictionary<Pathwalk, int> lastCell = new Dictionary<Pathwalk, int>();
 		Until(() =>
 		{
-			foreach (Pathwalk p in Object.FindObjectsOfType(typeof(Pathwalk)).Cast<Pathwalk>().Where(p => p.objectAlive))
+			foreach (Pathwalk p in TowerTests.Walkers())
 				lastCell[p] = s.generator.IndexWorldPosition(p.transform.position);
 			return lastCell.Count == 10 && lastCell.Keys.All(p => !p.objectAlive);
 		}, 60);

@@ -7,15 +7,6 @@ public class SellTowerTests : GameTest
 {
 	static GameObject TowerAt(int cell) { return ((towerInfo)sceneControllerScript.gridTower[cell]).gameObject; }
 
-	/// <summary>Opens the ring on a cell and clicks one of its buttons.</summary>
-	static void Ring(int cell, buttonScript button)
-	{
-		SceneBuilder.ClickCell(cell);
-		Assert.True(button.buttonActive, button.name + " active");
-		SceneBuilder.Click(button);
-		Host.Run(0.2f);
-	}
-
 	[Fact]
 	public void FireAndPoisonTowersSoldOrUpgradedLeaveTheirCell()
 	{
@@ -23,20 +14,20 @@ public class SellTowerTests : GameTest
 		SceneBuilder.Play(MazeGenerator.easyMazeIndex, menuControllerScript.originalModeIndex);
 		Assert.True(Host.RunUntil(() => sceneControllerScript.startWave && sceneControllerScript.displayCredit == 1000, 20));
 		int fire = 20, poison = 22;
-		Ring(fire, s.sc.buyButtons[2]);
-		Ring(poison, s.sc.buyButtons[3]);
+		TowerTests.Ring(fire, s.sc.buyButtons[2]);
+		TowerTests.Ring(poison, s.sc.buyButtons[3]);
 		GameObject fireTower = TowerAt(fire), poisonTower = TowerAt(poison);
 		Assert.NotNull(fireTower.GetComponent<fireTowerScript>());
 		Assert.NotNull(poisonTower.GetComponent<poisonTowerScript>());
 		int credit = sceneControllerScript.credit;
 
-		Ring(poison, s.sc.sellButtons[0]);
+		TowerTests.Ring(poison, s.sc.sellButtons[0]);
 		Host.Run(0.5f);
 		Assert.False(poisonTower);
 		Assert.True(sceneControllerScript.gridAvailable[poison] && !sceneControllerScript.gridOccupied[poison]);
 		Assert.Equal(credit + RenteRa.GameRounding(Damage.towerCost[13] * sceneControllerScript.mazeInfo.towerSaleRatio), sceneControllerScript.credit);
 
-		Ring(fire, s.sc.sellButtons[1]);	// upgrade
+		TowerTests.Ring(fire, s.sc.sellButtons[1]);	// upgrade
 		Host.Run(1);
 		Assert.False(fireTower);
 		Assert.Equal(8, ((towerInfo)sceneControllerScript.gridTower[fire]).attackNumber);
