@@ -150,7 +150,7 @@ public class MazeGenerator : MonoBehaviour {
 			// Converts the grid step into a direction index matching xSteps/zSteps: (1,0)→0 east,
 			// (0,1)→1 north, (-1,0)→2 west, (0,-1)→3 south. The diagonal (1,1) gives 0, the same
 			// as east, and C# % keeps the sign, so a step of (2,1) would give -1.
-			pw.moveIndex = (5 - changeX - (2 * changeZ)) % 4;
+			pw.moveIndex = (1 - changeX + changeZ * (changeZ - 1)) % 4;
 			
 			pw.gridIndex = newIndex;
 		}

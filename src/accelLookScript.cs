@@ -159,6 +159,10 @@ public class accelLookScript : MonoBehaviour
 			if (rotationY > yExitThreshold) exit = true;
 			else exit = false;
 		}
+		// Skipping past the indices a release would set ends the accelerate loop of a key still
+		// held, and any decay, without zeroing; the next look starts its own.
+		accelHorizIndex += 2;
+		accelVertIndex += 2;
 		exit = false;
 	}
 	

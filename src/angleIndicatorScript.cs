@@ -63,6 +63,8 @@ public class angleIndicatorScript : MonoBehaviour
 	{
 		lockOpacity = 0.0f;
 		lockedOn = false;
+		// Deactivation stopped the tracker, so the same target locked again starts a new one.
+		targetWalk = null;
 		EnableLockOn(false);
 	}
 	

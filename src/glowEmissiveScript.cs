@@ -12,7 +12,7 @@ public class glowEmissiveScript:MonoBehaviour{
 
  /// <summary>
  /// renderer.materials gives this renderer its own copies, so emission changes stay local.
- /// OnDisable destroys those copies.
+ /// OnDestroy destroys those copies; a disable keeps them, as Start does not run again.
  /// </summary>
  public void Start() {vlMaterial=renderer.materials;}
 
@@ -23,7 +23,7 @@ public class glowEmissiveScript:MonoBehaviour{
 
 	 }
 
- public void OnDisable(){
+ public void OnDestroy(){
  	foreach(Material vlm in vlMaterial) Destroy(vlm);
  	}
 

@@ -408,8 +408,8 @@ public class hiscoreDialog : MonoBehaviour
 				  Event.current.keyCode == KeyCode.KeypadEnter) )
 			{
 				// The first Enter moves focus to Submit, and only when the name is acceptable. A
-				// second Enter while Submit has focus sends the name.
-				if (GUI.GetNameOfFocusedControl() == "sendButton")
+				// second Enter while Submit has focus sends the name, while Submit is enabled.
+				if (GUI.GetNameOfFocusedControl() == "sendButton" && enableSendButton && enableSubmit)
 					StartCoroutine(SendButtonPressed(trimSubmitName));
 				else
 				{

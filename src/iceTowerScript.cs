@@ -298,7 +298,7 @@ public class iceTowerScript : basicTowerScript
     else  //Otherwise, let the generator stagger missiles at each.
     {
       spawnAngle = Vector3.Angle(Vector3.forward, deltaVector);
-      spawnAngle *= Mathf.Sign(deltaVector.x) * angleDelta;
+      spawnAngle *= Mathf.Sign(deltaVector.x);
     }
 
     //Use the target's forward direction to determine offset direction for

@@ -102,7 +102,7 @@ public class missileScript : MonoBehaviour {
 			yield return null;
 		}
 		
-		while(thisAudio.isPlaying){
+		while(thisAudio && thisAudio.isPlaying){
 			yield return null;
 		}
 		

@@ -480,8 +480,8 @@ public class turretTowerScript : basicTowerScript
 				yield return new WaitForFixedUpdate();
 			}
 			
-			//in case there is nothing to run to
-			while(!enemyListScript.lastEnemy && !fpsControls && callIndex == idleIndex)
+			//in case there is nothing alive to run to; a dead one would restart Idle at once, over and over
+			while(!(enemyListScript.lastEnemy && enemyListScript.lastEnemy.objectAlive) && !fpsControls && callIndex == idleIndex)
 				yield return new WaitForFixedUpdate();
 			
 			if(!fpsControls && callIndex == idleIndex)

@@ -393,8 +393,8 @@ public class ufoBastoidBehavior : MonoBehaviour
 	public virtual void SetTransparency(Material mat, float t)
 	{
 		var shade = t;
-		Color artificialColor = mat.color;
-		artificialColor.a = shade;
-		mat.color = artificialColor;
+		Color artificialColor = mat.GetColor(fadeColorName);
+		artificialColor.a = shade * maxAlpha;
+		mat.SetColor(fadeColorName, artificialColor);
 	}
 }

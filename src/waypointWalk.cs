@@ -41,9 +41,9 @@ public class waypointWalk : MonoBehaviour
 		
 		while (true) 
 		{			
-			// A loop rather than an if, so when several waypoints are already close they are all
-			// skipped in the same step.
-			while ((waypoint.transform.position - transform.position).sqrMagnitude 
+			// One pick a step: a dead end picks the same waypoint again, and two close waypoints
+			// would pick each other for ever within one step.
+			if ((waypoint.transform.position - transform.position).sqrMagnitude 
 				< pickNextWaypointDistance * pickNextWaypointDistance) 
 			{
 				waypoint = PickNextWaypoint(waypoint);

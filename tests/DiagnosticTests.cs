@@ -81,6 +81,17 @@ public class DiagnosticTests : GameTest
 		Input.SetKey(KeyCode.L, false);
 		Host.Frame();
 		Assert.DoesNotContain(Host.drawnText, t => t.StartsWith("GameObjects") || t.StartsWith("Materials"));
+
+		// A walker that reaches a waypoint with no way on stays by it, and the frames go on.
+		foreach (Autowaypoint w in new[] { a, b, c, d }) Object.Destroy(w.gameObject);
+		Object.Destroy(walker);
+		Host.Frame();
+		Autowaypoint deadEnd = Waypoint(20, 0);
+		GameObject stray = new GameObject("stray walker");
+		stray.transform.position = new Vector3(20, 0, -1);
+		waypointWalk strayWalk = stray.AddComponent<waypointWalk>();
+		Assert.True(System.Threading.Tasks.Task.Run(() => Host.Run(2)).Wait(20000), "the walker's pick never ended");
+		Assert.True((stray.transform.position - deadEnd.transform.position).magnitude < 2 * strayWalk.pickNextWaypointDistance, "the walker stays by the dead end");
 	}
 
 	static Camera MainCamera(Vector3 position, Transform parent = null)
@@ -163,6 +174,19 @@ public class DiagnosticTests : GameTest
 		turn = logo.transform.eulerAngles.y;
 		Host.Run(0.5f);
 		Assert.Equal(turn, logo.transform.eulerAngles.y);
+
+		// A glow switched off and on again still follows the scene's colour on its own material copy.
+		MeshRenderer lamp = new GameObject("lamp").AddComponent<MeshRenderer>();
+		lamp.sharedMaterial = water;
+		glowEmissiveScript glow = lamp.gameObject.AddComponent<glowEmissiveScript>();
+		Host.Frame();
+		glow.enabled = false;
+		Host.Frame();
+		glow.enabled = true;
+		sceneControllerScript.colorLerpParameter = 1;
+		Host.Frame();
+		Assert.True(lamp.sharedMaterial && lamp.sharedMaterial != water);
+		Assert.Equal(glow.endColor, lamp.sharedMaterial.GetColor("_Emission"));
 	}
 
 	[Fact]

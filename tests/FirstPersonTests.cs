@@ -81,7 +81,14 @@ public class FirstPersonTests : GameTest
 		int damage = Damage.damageMatrix[sceneControllerScript.numTowers * enemy.damageNumber + Damage.electricA];
 		Assert.Equal(hp - Mathf.Max(1, Mathf.RoundToInt(tower.relManualDamage * tower.relManualInterval * damage)), TowerTests.Hp(enemy));
 
+		// The lock builds up on the enemy; the view is left with a turn key held
+		AimAt(enemy);
+		Host.Run(0.3f);
+		AimAt(enemy);
+		Input.SetKey(KeyCode.RightArrow, true);
+		Host.Frame();
 		Press(KeyCode.Space);
+		Input.SetKey(KeyCode.RightArrow, false);
 		Host.Run(sceneControllerScript.transitionTime + 0.1f);
 		Assert.False(sceneControllerScript.fpsView);
 		Assert.Equal(marker, holder.parent);
@@ -91,6 +98,23 @@ public class FirstPersonTests : GameTest
 		// Fire3 enters too; looking up past the exit angle and clicking leaves
 		PressOver(Cell, KeyCode.Mouse2);
 		Assert.True(sceneControllerScript.fpsView && sceneControllerScript.fpsTransitionComplete);
+
+		// Back in the view, the crosshair follows the same enemy again, also as the view turns off it
+		Assert.True(AimAt(enemy), "aimed again");
+		Input.SetAxis("Mouse X", 5);
+		Host.Frame();
+		Input.SetAxis("Mouse X", 0);
+		Host.Frame();
+		Vector3 onView = Camera.main.WorldToViewportPoint(enemy.transform.position);
+		Assert.True((angleIndicatorScript.ai.crosshairTransform.position - onView).magnitude < 0.02f, "the crosshair is on the enemy");
+		Assert.True(Mathf.Abs(onView.x - 0.5f) > 0.05f, "the view turned off the enemy");
+		// and a turn key pressed anew turns the view for as long as it is held
+		float turn = look.rotationX;
+		Input.SetKey(KeyCode.RightArrow, true);
+		Host.Run(0.3f);
+		Input.SetKey(KeyCode.RightArrow, false);
+		Assert.True(look.rotationX > turn + 3, "the key turned the view");
+
 		Input.SetAxis("Mouse Y", 20);
 		Host.Frame();
 		Input.SetAxis("Mouse Y", 0);
