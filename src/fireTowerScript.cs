@@ -587,8 +587,9 @@ public class fireTowerScript : basicTowerScript
 			ghost.eulerAngles = new Vector3(currentTiltAngle, ghost.eulerAngles.y, 0f);
 			yield return new WaitForFixedUpdate();
 		}
-		// Each idle pass restarts itself without delay until an enemy appears or it is cancelled.
-		while (enemyListScript.lastEnemy == null && (!fpsControls && callIndex == idleIndex))
+		// Each idle pass restarts itself without delay until a live enemy appears or it is
+		// cancelled; a dead one would restart it at once, over and over.
+		while (!((bool)enemyListScript.lastEnemy && enemyListScript.lastEnemy.objectAlive) && (!fpsControls && callIndex == idleIndex))
 		{
 			yield return new WaitForFixedUpdate();
 		}

@@ -89,6 +89,7 @@ public class mazeGraphicsScript : MonoBehaviour {
 				if (mazeData[i] == MazeGenerator.pathStart)
 				{
 					Transform spawnLightTransform = MazeGenerator.mg.InstantiateAtXZ(thisTransform, startLight, lightHeight, i, Quaternion.identity);
+					lightTransforms[i] = spawnLightTransform;
 					spawnLight = (Light)spawnLightTransform.GetComponent(typeof(Light));
 				}
 				else if (mazeData[i] == MazeGenerator.pathEnd)
@@ -177,6 +178,7 @@ public class mazeGraphicsScript : MonoBehaviour {
 			// one.
 			if (spawnLight) Destroy(spawnLight.gameObject);
 			Transform spawnLightTransform = MazeGenerator.mg.InstantiateAtXZ(thisTransform, startLight, lightHeight, l, Quaternion.identity);
+			lightTransforms[l] = spawnLightTransform;
 			spawnLight = (Light)spawnLightTransform.GetComponent(typeof(Light));
 		}
 		else if (buildType == MazeGenerator.pathEnd)
@@ -185,8 +187,8 @@ public class mazeGraphicsScript : MonoBehaviour {
 			tempLight = (Light)lightTransforms[l].GetComponent(typeof(Light));
 		}
 		
-		// leakLights is rebuilt only when an end light was removed or added, dropping the old
-		// light and appending the new one.
+		// leakLights is rebuilt only when a light was removed or an end light added, dropping the
+		// old light (a spawn light is not in it) and appending the new one.
 		if (oldLight || tempLight)
 		{
 			Array lightArray = new Array();
