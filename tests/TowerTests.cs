@@ -223,6 +223,24 @@ public class TowerTests : GameTest
 		}
 	}
 
+	[Fact]
+	public void IdleGunsTurnToTheStartAndWaitThereWhileTheListedEnemyIsDead()
+	{
+		// A killed enemy stays the listed target till it leaves a range; idle towers wait for a live one
+		SceneObjects s = PlayHard(1000);
+		Ring(10, s.sc.buyButtons[Turret]);
+		Ring(19, s.sc.buyButtons[Fire]);
+		enemyListScript.lastEnemy = new GameObject("dead").AddComponent<Pathwalk>();
+		Host.Run(5);
+		Vector3 start = sceneControllerScript.mazeInfo.startMarkerTransform.position;
+		foreach (Transform gun in new[] { ((turretTowerScript)TowerAt(10)).gun, ((fireTowerScript)TowerAt(19)).gun })
+		{
+			Vector3 toStart = start - gun.position, forward = gun.forward;
+			toStart.y = forward.y = 0;
+			Assert.True(Vector3.Angle(forward, toStart) < 1, gun.root.name + " faces the start");
+		}
+	}
+
 	// ---------------- the tower economy ----------------
 
 	[Fact]
