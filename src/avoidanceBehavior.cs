@@ -73,25 +73,25 @@ public class avoidanceBehavior : MonoBehaviour
 
 	public virtual void OnTriggerStay(Collider other)
 	{
-		Vector3 zero = Vector3.zero;
-		float num = default(float);
+		Vector3 offset;
+		float weight;
 		if (other.CompareTag("pathWall"))
 		{
 			p.wallList.Add(other);
 			// Horizontal offset from the nearest wall point to this enemy; it points away from the
 			// wall.
-			zero = p.thisTransform.position - other.ClosestPointOnBounds(p.thisTransform.position + Pathwalk.colliderOffset) + Pathwalk.colliderOffset;
-			zero.y = 0f;
-			p.wallPointList.Add(-zero);
-			Vector3 normalized = zero.normalized;
-			p.wallUnitList.Add(-normalized);
-			if (normalized != Vector3.zero)
+			offset = p.thisTransform.position - other.ClosestPointOnBounds(p.thisTransform.position + Pathwalk.colliderOffset) + Pathwalk.colliderOffset;
+			offset.y = 0f;
+			p.wallPointList.Add(-offset);
+			Vector3 awayDir = offset.normalized;
+			p.wallUnitList.Add(-awayDir);
+			if (awayDir != Vector3.zero)
 			{
 				// Weight falls linearly with squared distance: at half the radius it is 0.3 * (1 -
 				// 0.25) = 0.225, and zero at or beyond the radius.
-				num = maxWallWeight * Mathf.Clamp01(1f - zero.sqrMagnitude / (thisRadius * thisRadius));
-				p.currentDir += num * normalized;
-				p.weightSum += num;
+				weight = maxWallWeight * Mathf.Clamp01(1f - offset.sqrMagnitude / (thisRadius * thisRadius));
+				p.currentDir += weight * awayDir;
+				p.weightSum += weight;
 			}
 		}
 		else
@@ -100,32 +100,31 @@ public class avoidanceBehavior : MonoBehaviour
 			{
 				return;
 			}
-			bool flag = false;
-			foreach (object item in (IEnumerable)collidersThisFrame)
+			bool alreadyCounted = false;
+			foreach (Collider collider in collidersThisFrame)
 			{
-				Collider collider = (Collider)RuntimeServices.Coerce(item, typeof(Collider));
 				if (other == collider)
 				{
-					flag = true;
+					alreadyCounted = true;
 				}
 			}
-			if (flag)
+			if (alreadyCounted)
 			{
 				return;
 			}
 			collidersThisFrame.Add(other);
-			zero = p.thisTransform.position - other.transform.position;
-			zero.y = 0f;
-			float num2 = zero.magnitude;
+			offset = p.thisTransform.position - other.transform.position;
+			offset.y = 0f;
+			float distance = offset.magnitude;
 			// Enemies at the same spot give no direction, so no push is added.
-			if (!Mathf.Approximately(num2, 0f))
+			if (!Mathf.Approximately(distance, 0f))
 			{
-				float num3 = RuntimeServices.UnboxSingle(RuntimeServices.InvokeBinaryOperator("op_Subtraction", num2, RuntimeServices.Invoke(typeof(avoidanceBehavior), "EffectiveRadius", new object[1] { other })));
+				float gap = distance - RuntimeServices.UnboxSingle(RuntimeServices.Invoke(typeof(avoidanceBehavior), "EffectiveRadius", new object[1] { other }));
 				// Measures the gap past the other enemy's radius; the clamp keeps the weight in 0
 				// to maxEnemyWeight.
-				num = maxEnemyWeight * Mathf.Clamp01(1f - num3 * num3 / (thisRadius * thisRadius));
-				p.currentDir += num * zero / num2;
-				p.weightSum += num;
+				weight = maxEnemyWeight * Mathf.Clamp01(1f - gap * gap / (thisRadius * thisRadius));
+				p.currentDir += weight * offset / distance;
+				p.weightSum += weight;
 			}
 		}
 	}

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Boo.Lang.Runtime;
 using UnityEngine;
 
 [Serializable]
@@ -54,12 +53,12 @@ public class blobBastoidBehavior : MonoBehaviour
 
 	public virtual void DamageEffects(float relHealth)
 	{
-		float num = Mathf.Clamp01(1f - relHealth);
-		damageEmitter.minEmission = damageMaxEmission * num;
-		damageEmitter.maxEmission = damageMaxEmission * num;
+		float relDamage = Mathf.Clamp01(1f - relHealth);
+		damageEmitter.minEmission = damageMaxEmission * relDamage;
+		damageEmitter.maxEmission = damageMaxEmission * relDamage;
 		// Burst size scales with lost health: at 30% health it emits round(0.7 * 100) = 70
 		// particles.
-		damageEmitter.Emit(Mathf.RoundToInt(num * killEmission));
+		damageEmitter.Emit(Mathf.RoundToInt(relDamage * killEmission));
 	}
 
 	public virtual IEnumerator DestroyedEffects(float exForce, Vector3 exOrigin, float exRadius, float exDepth)
@@ -75,19 +74,19 @@ public class blobBastoidBehavior : MonoBehaviour
 		{
 			time += Time.deltaTime;
 			// Alpha runs from 1 down to 0 over fadeTime.
-			float num = RenteRa.EasyEase(Mathf.InverseLerp(p.fadeTime, 0f, time));
+			float alpha = RenteRa.EasyEase(Mathf.InverseLerp(p.fadeTime, 0f, time));
 			Color color = p.currentMaterial.color;
-			color.a = num;
+			color.a = alpha;
 			p.currentMaterial.color = color;
-			Color color2 = p.currentOriginalMaterial.color;
-			color2.a = num;
-			p.currentOriginalMaterial.color = color2;
-			Color color3 = p.currentFreezeMaterial.color;
-			color3.a = num;
-			p.currentFreezeMaterial.color = color3;
+			Color originalColor = p.currentOriginalMaterial.color;
+			originalColor.a = alpha;
+			p.currentOriginalMaterial.color = originalColor;
+			Color freezeColor = p.currentFreezeMaterial.color;
+			freezeColor.a = alpha;
+			p.currentFreezeMaterial.color = freezeColor;
 			yield return null;
 		}
-		RuntimeServices.SetProperty(damageEmitter.GetComponent(typeof(ParticleAnimator)), "autodestruct", true);
+		((ParticleAnimator)damageEmitter.GetComponent(typeof(ParticleAnimator))).autodestruct = true;
 		// Detached and left to autodestruct so its remaining particles outlive this object.
 		damageEmitter.transform.parent = null;
 		damageEmitter.emit = false;
@@ -106,39 +105,38 @@ public class blobBastoidBehavior : MonoBehaviour
 			return;
 		}
 		// Base credit is split evenly, so two offspring each get half.
-		float num = p.GetBaseCredit() / (float)numOffspring;
-		Vector3 a = spawnEffectScript.EffectSize(spawnObject);
-		UnityScript.Lang.Array array = new UnityScript.Lang.Array();
-		UnityScript.Lang.Array array2 = new UnityScript.Lang.Array();
-		UnityScript.Lang.Array array3 = new UnityScript.Lang.Array();
+		float credit = p.GetBaseCredit() / numOffspring;
+		Vector3 effectSize = spawnEffectScript.EffectSize(spawnObject);
+		UnityScript.Lang.Array walls = new UnityScript.Lang.Array();
+		UnityScript.Lang.Array wallPoints = new UnityScript.Lang.Array();
+		UnityScript.Lang.Array wallUnits = new UnityScript.Lang.Array();
 		// Walls near the death point are gathered once and reused to keep every offspring step off
 		// walls.
-		Collider[] array4 = Physics.OverlapSphere(pos + Pathwalk.colliderOffset, 0.5f, wallMask.value);
-		Collider[] array5 = array4;
-		for (int i = 0; i < array5.Length; i = checked(i + 1))
+		Collider[] nearWalls = Physics.OverlapSphere(pos + Pathwalk.colliderOffset, 0.5f, wallMask.value);
+		foreach (Collider wall in nearWalls)
 		{
-			if (!array5[i].CompareTag("pathWall"))
+			if (!wall.CompareTag("pathWall"))
 			{
 				continue;
 			}
-			array.Add(array5[i]);
-			Vector3 vector = array5[i].ClosestPointOnBounds(pos + Pathwalk.colliderOffset) - Pathwalk.colliderOffset - pos;
-			array2.Add(vector);
-			array3.Add(vector.normalized);
+			walls.Add(wall);
+			Vector3 wallPoint = wall.ClosestPointOnBounds(pos + Pathwalk.colliderOffset) - Pathwalk.colliderOffset - pos;
+			wallPoints.Add(wallPoint);
+			wallUnits.Add(wallPoint.normalized);
 		}
-		for (int j = 0; j < numOffspring; j = checked(j + 1))
+		for (int j = 0; j < numOffspring; j++)
 		{
 			// Random horizontal offset no longer than one physics step of movement.
-			Vector2 vector2 = UnityEngine.Random.insideUnitCircle * Time.fixedDeltaTime * p.moveSpeed;
-			Vector3 a2 = Pathwalk.CorrectedStep(new Vector3(vector2.x, 0f, vector2.y), pos, array, array2, array3);
+			Vector2 offset = UnityEngine.Random.insideUnitCircle * Time.fixedDeltaTime * p.moveSpeed;
+			Vector3 step = Pathwalk.CorrectedStep(new Vector3(offset.x, 0f, offset.y), pos, walls, wallPoints, wallUnits);
 			// A zero corrected step skips that offspring, so fewer than numOffspring may spawn.
-			if (!(a2 != Vector3.zero))
+			if (step == Vector3.zero)
 			{
 				continue;
 			}
-			GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(spawnObject, pos + a2, rot);
-			Pathwalk pathwalk = (Pathwalk)gameObject.GetComponent(typeof(Pathwalk));
-			pathwalk.StartCoroutine_Auto(pathwalk.Initialize(p.GetDir(), p.pathDir, p.moveIndex, p.gridIndex, p.GetBaseHP(), num, a, true));
+			GameObject offspring = (GameObject)Instantiate(spawnObject, pos + step, rot);
+			Pathwalk pathwalk = (Pathwalk)offspring.GetComponent(typeof(Pathwalk));
+			pathwalk.StartCoroutine_Auto(pathwalk.Initialize(p.GetDir(), p.pathDir, p.moveIndex, p.gridIndex, p.GetBaseHP(), credit, effectSize, true));
 			// Offspring take on the parent's freeze and poison state, timers included.
 			if (p.freezeInfo.frozen)
 			{
@@ -158,11 +156,9 @@ public class blobBastoidBehavior : MonoBehaviour
 		{
 			return;
 		}
-		int i = 0;
-		Renderer[] instRenderers = p.instRenderers;
-		for (int length = instRenderers.Length; i < length; i = checked(i + 1))
+		foreach (Renderer instRenderer in p.instRenderers)
 		{
-			instRenderers[i].enabled = false;
+			instRenderer.enabled = false;
 		}
 		ActivateDamageEffects(false);
 	}

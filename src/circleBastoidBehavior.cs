@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Boo.Lang.Runtime;
 using UnityEngine;
 
 [Serializable]
@@ -68,14 +67,14 @@ public class circleBastoidBehavior : MonoBehaviour
 		// ActivateDamageEffects runs for as long as the object is alive; the state argument is not
 		// read.
 		StartCoroutine(FadeInLightOnSpawn());
-		float num = 2f * (float)Math.PI * maxOscillationFreq;
+		float maxOmega = 2f * Mathf.PI * maxOscillationFreq;
 		while (p.objectAlive)
 		{
 			// Both the pulse depth and the pulse frequency grow with damage; at full health alpha
 			// is 0, so there is no pulse.
-			float num2 = 1f + alpha * relLightOscillation * Mathf.Sin(num * alpha * p.freezeRelSpeed * Time.time);
-			p.childLight.range = absLightRange * num2;
-			p.childLight.intensity = absLightIntensity * lightFadeInFactor * num2;
+			float pulse = 1f + alpha * relLightOscillation * Mathf.Sin(maxOmega * alpha * p.freezeRelSpeed * Time.time);
+			p.childLight.range = absLightRange * pulse;
+			p.childLight.intensity = absLightIntensity * lightFadeInFactor * pulse;
 			yield return null;
 		}
 	}
@@ -107,13 +106,11 @@ public class circleBastoidBehavior : MonoBehaviour
 		threadRunning = new bool[cp.partsList.Length];
 		int i = 0;
 		float delay = 0f;
-		Transform[] array = cp.partsList;
-		int length = array.Length;
-		for (int num = 0; num < length; num = checked(num + 1))
+		foreach (Transform part in cp.partsList)
 		{
 			// Each part shrinks after a longer delay than the one before, so parts vanish in turn.
-			StartCoroutine(ShrinkTransform(array[num], array[num].localScale, delay, i));
-			i = checked(i + 1);
+			StartCoroutine(ShrinkTransform(part, part.localScale, delay, i));
+			i++;
 			delay += timeInterval;
 		}
 		StartCoroutine(ShrinkLightRange(p.childLight.range));
@@ -135,11 +132,9 @@ public class circleBastoidBehavior : MonoBehaviour
 		while (anyRunning)
 		{
 			anyRunning = false;
-			bool[] array2 = threadRunning;
-			int length2 = array2.Length;
-			for (int num2 = 0; num2 < length2; num2 = checked(num2 + 1))
+			foreach (bool partRunning in threadRunning)
 			{
-				if (array2[num2])
+				if (partRunning)
 				{
 					anyRunning = true;
 				}
@@ -167,10 +162,9 @@ public class circleBastoidBehavior : MonoBehaviour
 
 	public virtual IEnumerator ShrinkTransform(Transform trans, Vector3 origLocalScale, float delay, int i)
 	{
-		bool[] array = threadRunning;
 		// The flag is set before the delay so the waiting loop counts this part as running from
 		// the start.
-		array[RuntimeServices.NormalizeArrayIndex(array, i)] = true;
+		threadRunning[i] = true;
 		yield return new WaitForSeconds(delay);
 		float timer = 0f;
 		while (timer < fadeDelta)
@@ -183,8 +177,7 @@ public class circleBastoidBehavior : MonoBehaviour
 		}
 		Renderer renderer = (Renderer)trans.GetComponent(typeof(Renderer));
 		renderer.enabled = false;
-		bool[] array2 = threadRunning;
-		array2[RuntimeServices.NormalizeArrayIndex(array2, i)] = false;
+		threadRunning[i] = false;
 	}
 
 	public virtual void AfterDestroyedEvent(Vector3 pos, Quaternion rot)
@@ -195,11 +188,9 @@ public class circleBastoidBehavior : MonoBehaviour
 	{
 		if (!running)
 		{
-			int i = 0;
-			Renderer[] instRenderers = p.instRenderers;
-			for (int length = instRenderers.Length; i < length; i = checked(i + 1))
+			foreach (Renderer instRenderer in p.instRenderers)
 			{
-				instRenderers[i].enabled = false;
+				instRenderer.enabled = false;
 			}
 			StartCoroutine(ActivateDamageEffects(false));
 		}

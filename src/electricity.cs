@@ -1,5 +1,4 @@
 using System;
-using Boo.Lang.Runtime;
 using UnityEngine;
 using UnityScript.Lang;
 
@@ -110,10 +109,10 @@ public class electricity : basicTowerScript
         flickerInterval = 0.25f;
         minTintA = new Color(0.4f, 0.4f, 0.4f, 1f);
         maxTintA = new Color(0.6f, 0.6f, 0.6f, 1f);
-        minTintB = new Color(0.55f, 0.8f, 69f / 100f, 1f);
+        minTintB = new Color(0.55f, 0.8f, 0.69f, 1f);
         maxTintB = new Color(0.64f, 1f, 0.84f, 1f);
-        minTintC = new Color(0.74f, 0.5f, 77f / 100f, 1f);
-        maxTintC = new Color(24f / 25f, 0.55f, 1f, 1f);
+        minTintC = new Color(0.74f, 0.5f, 0.77f, 1f);
+        maxTintC = new Color(0.96f, 0.55f, 1f, 1f);
         positionA = new Vector3(0f, 0f, 0.5f);
         positionB = new Vector3(0f, 0f, 0.5f);
         positionC = new Vector3(0f, 0f, 0.5f);
@@ -124,7 +123,6 @@ public class electricity : basicTowerScript
 
     public override void Initialize()
     {
-        electricity electricity1 = this;
         enemyList = new UnityScript.Lang.Array();
         thisTransform = transform;
         currentAlpha = 0f;
@@ -132,13 +130,12 @@ public class electricity : basicTowerScript
         fireWhenReadyIndex = 0;
         // Cycleframes takes the frame modulo this count, so lineRenderers must hold at least one
         // entry.
-        numberOfFrames = UnityScript.Lang.Extensions.get_length((System.Array)lineRenderers);
+        numberOfFrames = lineRenderers.Length;
         // Start on a random frame so towers placed together do not animate in lockstep.
         frame = UnityEngine.Random.Range(0, numberOfFrames);
-        for (int i = 0; i < numberOfFrames; i = checked(i + 1))
+        for (int i = 0; i < numberOfFrames; i++)
         {
-            LineRenderer[] arr = lineRenderers;
-            arr[RuntimeServices.NormalizeArrayIndex((System.Array)arr, i)].enabled = false;
+            lineRenderers[i].enabled = false;
         }
 
         intensityFactor = sparkLight.intensity;
@@ -149,7 +146,7 @@ public class electricity : basicTowerScript
         towerAudio = audio;
         towerAudio.PlayOneShot(appearSound);
         elecActive = true;
-        StartCoroutine_Auto(electricity1.Cycleframes());
+        StartCoroutine_Auto(Cycleframes());
         UpdateTargets();
     }
 
@@ -159,107 +156,97 @@ public class electricity : basicTowerScript
     /// </summary>
     public void SetUpgradeLevel(int startNum, int endNum)
     {
-        float num;
-        float width;
-        Vector3 position;
-        Vector3 position2;
+        float startWidth;
+        float endWidth;
+        Vector3 startPosition;
+        Vector3 endPosition;
         attackNumStart = startNum;
         attackNumEnd = endNum;
-        int num2 = startNum;
-        width = default(float);
-        position = default(Vector3);
-        if (num2 == Damage.electricA)
+        if (startNum == Damage.electricA)
         {
             minTintStart = minTintA;
             maxTintStart = maxTintA;
-            num = widthA;
-            position = positionA;
+            startWidth = widthA;
+            startPosition = positionA;
         }
-        else if (num2 == Damage.electricB)
+        else if (startNum == Damage.electricB)
         {
             minTintStart = minTintB;
             maxTintStart = maxTintB;
-            num = widthB;
-            position = positionB;
+            startWidth = widthB;
+            startPosition = positionB;
         }
-        else if (num2 == Damage.electricC)
+        else if (startNum == Damage.electricC)
         {
             minTintStart = minTintC;
             maxTintStart = maxTintC;
-            num = widthC;
-            position = positionC;
+            startWidth = widthC;
+            startPosition = positionC;
         }
         else
         {
             minTintStart = minTintA;
             maxTintStart = maxTintA;
-            num = widthA;
-            position = positionA;
+            startWidth = widthA;
+            startPosition = positionA;
         }
 
         // Flip the start point's z so the beam runs from -z to +z across the tower.
-        position.z = position.z * (1f * -1);
-        int num3 = endNum;
-        width = 0f;
-        position2 = default(Vector3);
-        if (num3 == Damage.electricA)
+        startPosition.z = -startPosition.z;
+        if (endNum == Damage.electricA)
         {
             minTintEnd = minTintA;
             maxTintEnd = maxTintA;
-            width = widthA;
-            position2 = positionA;
+            endWidth = widthA;
+            endPosition = positionA;
         }
-        else if (num3 == Damage.electricB)
+        else if (endNum == Damage.electricB)
         {
             minTintEnd = minTintB;
             maxTintEnd = maxTintB;
-            width = widthB;
-            position2 = positionB;
+            endWidth = widthB;
+            endPosition = positionB;
         }
-        else if (num3 == Damage.electricC)
+        else if (endNum == Damage.electricC)
         {
             minTintEnd = minTintC;
             maxTintEnd = maxTintC;
-            width = widthC;
-            position2 = positionC;
+            endWidth = widthC;
+            endPosition = positionC;
         }
         else
         {
             minTintEnd = minTintA;
             maxTintEnd = maxTintA;
-            width = widthA;
-            position2 = positionA;
+            endWidth = widthA;
+            endPosition = positionA;
         }
 
-        int num4 = 0;
-        LineRenderer[] array = lineRenderers;
-        for (int num5 = ((System.Array)array).Length; num4 < num5; num4 = checked(num4 + 1))
+        foreach (LineRenderer lineRenderer in lineRenderers)
         {
-            LineRenderer lineRenderer = array[num4];
-            lineRenderer.SetWidth(num, width);
-            lineRenderer.SetPosition(0, position);
-            lineRenderer.SetPosition(1, position2);
+            lineRenderer.SetWidth(startWidth, endWidth);
+            lineRenderer.SetPosition(0, startPosition);
+            lineRenderer.SetPosition(1, endPosition);
         }
 
         // The light and sparks use the midpoint of the two maximum tints, matching the averaged
         // damage and interval.
         Color color = Color.Lerp(maxTintStart, maxTintEnd, 0.5f);
         sparkLight.color = color;
-        Color[] array2 = sparksAnimator.colorAnimation;
-        int num6 = UnityScript.Lang.Extensions.get_length((System.Array)array2);
-        for (int num7 = 0; num7 < num6; num7 = checked(num7 + 1))
+        Color[] colorKeys = sparksAnimator.colorAnimation;
+        int keyCount = colorKeys.Length;
+        for (int i = 0; i < keyCount; i++)
         {
             // Fades each key from full color toward half, for example key 2 of 4 scales by
             // EaseOut(0.75), while keeping that key's own alpha.
-            Color color2 = RenteRa.EaseOut(1f - 0.5f * (float)num7 / (float)num6) * color;
-            color2.a = array2[RuntimeServices.NormalizeArrayIndex((System.Array)array2, num7)].a;
-            ref Color reference = ref array2[RuntimeServices.NormalizeArrayIndex((System.Array)array2, num7)];
-            reference = color2;
+            Color keyColor = RenteRa.EaseOut(1f - 0.5f * i / keyCount) * color;
+            keyColor.a = colorKeys[i].a;
+            colorKeys[i] = keyColor;
         }
 
         // Written back because colorAnimation hands out a copy, and edits to that copy are not
         // applied to the animator.
-        sparksAnimator.colorAnimation = array2;
+        sparksAnimator.colorAnimation = colorKeys;
     }
 
     /// <summary>
@@ -268,7 +255,6 @@ public class electricity : basicTowerScript
     /// </summary>
     public void Activate(bool state)
     {
-        electricity electricity1 = this;
         elecActive = state;
         if (state)
         {
@@ -276,7 +262,7 @@ public class electricity : basicTowerScript
         }
         else
         {
-            electricity1.StopAction(0f);
+            StopAction(0f);
         }
     }
 
@@ -286,8 +272,7 @@ public class electricity : basicTowerScript
         {
             // Only one renderer is ever enabled, and LateUpdate recolors only that one.
             lineRenderers[frame].enabled = false;
-            frame = checked(frame + 1);
-            frame = frame % numberOfFrames;
+            frame = (frame + 1) % numberOfFrames;
             lineRenderers[frame].enabled = true;
             yield return new WaitForSeconds(frameTime);
         }
@@ -300,7 +285,7 @@ public class electricity : basicTowerScript
     public System.Collections.IEnumerator AdjustAlpha(float targetAlpha)
     {
         adjustingAlpha = true;
-        adjustAlphaIndex = checked(adjustAlphaIndex + 1);
+        adjustAlphaIndex++;
         int callIndex = adjustAlphaIndex;
         float alpha = currentAlpha;
         if (currentAlpha < targetAlpha)
@@ -337,7 +322,7 @@ public class electricity : basicTowerScript
         Color color2 = Color.Lerp(minTintEnd, maxTintEnd, sceneControllerScript.colorLerpParameter);
         color.a = currentAlpha;
         color2.a = currentAlpha;
-        lineRenderers[RuntimeServices.NormalizeArrayIndex((System.Array)lineRenderers, frame)].SetColors(color, color2);
+        lineRenderers[frame].SetColors(color, color2);
         // Applied every frame so the light matches the latest flicker value or the value
         // StopAction set.
         sparkLight.intensity = intensityFactor;
@@ -360,24 +345,23 @@ public class electricity : basicTowerScript
             float depthSum = 0f;
             int hitCount = 0;
             Pathwalk[] targets = targetsInRange;
-            for (int i = 0; i < targets.Length; i = checked(i + 1))
+            foreach (Pathwalk target in targets)
             {
-                Pathwalk target = targets[i];
                 if ((bool)target && target.objectAlive)
                 {
                     Vector3 worldPoint = target.thisTransform.position;
                     Vector3 localPoint = thisTransform.InverseTransformPoint(worldPoint);
                     // damageMatrix is laid out with one row per enemy damage type and numTowers
                     // columns; the damage is the midpoint of the start and end level entries.
-                    int row = checked(sceneControllerScript.numTowers * target.damageNumber);
-                    float startDamage = Damage.damageMatrix[checked(row + attackNumStart)];
-                    float endDamage = Damage.damageMatrix[checked(row + attackNumEnd)];
+                    int row = sceneControllerScript.numTowers * target.damageNumber;
+                    float startDamage = Damage.damageMatrix[row + attackNumStart];
+                    float endDamage = Damage.damageMatrix[row + attackNumEnd];
                     float damage = Mathf.Lerp(startDamage, endDamage, 0.5f);
                     // Dead or destroyed enemies are skipped, because targetsInRange is refreshed
                     // only when UpdateTargets runs.
-                    target.ApplyDamage(checked((int)damage), damage, thisTransform.position, 0f, explosionDepth);
+                    target.ApplyDamage((int)damage, damage, thisTransform.position, 0f, explosionDepth);
                     depthSum += localPoint.z;
-                    hitCount = checked(hitCount + 1);
+                    hitCount++;
                 }
             }
 
@@ -418,37 +402,35 @@ public class electricity : basicTowerScript
     /// </summary>
     public void StopAction(float alpha)
     {
-        electricity electricity1 = this;
-        fireWhenReadyIndex = checked(fireWhenReadyIndex + 1);
+        fireWhenReadyIndex++;
         intensityFactor = 0.5f * maxIntensity;
         sparksEmitter.emit = false;
         attacking = false;
         towerAudio.loop = false;
-        StartCoroutine_Auto(electricity1.AdjustAlpha(alpha));
+        StartCoroutine_Auto(AdjustAlpha(alpha));
     }
 
     public override void UpdateTargets()
     {
-        electricity electricity1 = this;
         if (elecActive)
         {
             // With no live enemies the tower fades to idle alpha; an attack already underway is
             // not restarted.
             targetsInRange = enemyListScript.GenerateAliveList(enemyList);
-            if (UnityScript.Lang.Extensions.get_length((System.Array)targetsInRange) == 0)
+            if (targetsInRange.Length == 0)
             {
-                electricity1.StopAction(idleAlpha);
+                StopAction(idleAlpha);
             }
             else if (!attacking)
             {
                 attacking = true;
                 // All three coroutines share the new index, so a single StopAction ends them
                 // together.
-                fireWhenReadyIndex = checked(fireWhenReadyIndex + 1);
-                StartCoroutine_Auto(electricity1.FireWhenReady(fireWhenReadyIndex));
-                StartCoroutine_Auto(electricity1.FlickerLight(fireWhenReadyIndex));
+                fireWhenReadyIndex++;
+                StartCoroutine_Auto(FireWhenReady(fireWhenReadyIndex));
+                StartCoroutine_Auto(FlickerLight(fireWhenReadyIndex));
                 sparksEmitter.emit = true;
-                StartCoroutine_Auto(electricity1.AdjustAlpha(attackAlpha));
+                StartCoroutine_Auto(AdjustAlpha(attackAlpha));
             }
         }
     }
