@@ -72,21 +72,21 @@ public class elecButtonScript : MonoBehaviour
             canBuild = false;
             int indX = MazeGenerator.GetX(index);
             int indZ = MazeGenerator.GetZ(index);
-            if (MazeGenerator.NorthInBounds(checked(indZ + 2)) && MazeGenerator.gridPath[MazeGenerator.Index(indX, checked(indZ + 1))])
+            if (MazeGenerator.NorthInBounds(indZ + 2) && MazeGenerator.gridPath[MazeGenerator.Index(indX, indZ + 1)])
             {
-                InspectSquare(indX, checked(indZ + 2), thisTowerInfo);
+                InspectSquare(indX, indZ + 2, thisTowerInfo);
             }
-            if (MazeGenerator.EastInBounds(checked(indX + 2)) && MazeGenerator.gridPath[MazeGenerator.Index(checked(indX + 1), indZ)])
+            if (MazeGenerator.EastInBounds(indX + 2) && MazeGenerator.gridPath[MazeGenerator.Index(indX + 1, indZ)])
             {
-                InspectSquare(checked(indX + 2), indZ, thisTowerInfo);
+                InspectSquare(indX + 2, indZ, thisTowerInfo);
             }
-            if (MazeGenerator.SouthInBounds(checked(indZ - 2)) && MazeGenerator.gridPath[MazeGenerator.Index(indX, checked(indZ - 1))])
+            if (MazeGenerator.SouthInBounds(indZ - 2) && MazeGenerator.gridPath[MazeGenerator.Index(indX, indZ - 1)])
             {
-                InspectSquare(indX, checked(indZ - 2), thisTowerInfo);
+                InspectSquare(indX, indZ - 2, thisTowerInfo);
             }
-            if (MazeGenerator.WestInBounds(checked(indX - 2)) && MazeGenerator.gridPath[MazeGenerator.Index(checked(indX - 1), indZ)])
+            if (MazeGenerator.WestInBounds(indX - 2) && MazeGenerator.gridPath[MazeGenerator.Index(indX - 1, indZ)])
             {
-                InspectSquare(checked(indX - 2), indZ, thisTowerInfo);
+                InspectSquare(indX - 2, indZ, thisTowerInfo);
             }
         }
     }
@@ -97,7 +97,7 @@ public class elecButtonScript : MonoBehaviour
 		if ( MazeGenerator.gridMelee[indG] )
 		{
 			sceneControllerScript.groundMarkHelperTransform.localPosition = MazeGenerator.LocalPositionXZ(indX, indZ);
-			numGhosts = checked(numGhosts + 1);
+			numGhosts++;
 			ghostPositions[numGhosts] = sceneControllerScript.groundMarkHelperTransform.position;
 			// The ghost turns to face the tower being placed.
 			ghostRotations[numGhosts] = Quaternion.LookRotation(sceneControllerScript.groundMarkTransform.position - ghostPositions[numGhosts]);
@@ -105,20 +105,20 @@ public class elecButtonScript : MonoBehaviour
 
             if (sceneControllerScript.gridOccupied[indG])
 			{
-				int otherNum = RuntimeServices.UnboxInt32(RuntimeServices.GetProperty(sceneControllerScript.gridTower[indG], "attackNumber"));
+				int otherNum = ((towerInfo)sceneControllerScript.gridTower[indG]).attackNumber;
                 if (otherNum == Damage.electricA || otherNum == Damage.electricB || otherNum == Damage.electricC)
                 {
 					ghostColors[numGhosts] = ghostColor;
-					elecTowerScript tempE = (elecTowerScript) RuntimeServices.Coerce(UnityRuntimeServices.Invoke(sceneControllerScript.gridTower[indG], "GetComponent", new object[]{typeof(elecTowerScript)}, typeof(MonoBehaviour)), typeof(elecTowerScript));
+					elecTowerScript tempE = (elecTowerScript) ((towerInfo)sceneControllerScript.gridTower[indG]).GetComponent(typeof(elecTowerScript));
 					if ( tempE )
 					{
 						NeighborhoodPartners.Add(tempE);
 						rangeActive[numGhosts] = true;
-						Color color1 = sceneControllerScript.CurrentTowerColor(thisTowerInfo);
-						Color sc1 = sceneControllerScript.CurrentTowerColor(sceneControllerScript.gridTower[indG]);
+						Color thisColor = sceneControllerScript.CurrentTowerColor(thisTowerInfo);
+						Color otherColor = sceneControllerScript.CurrentTowerColor(sceneControllerScript.gridTower[indG]);
 						// A linked electric tower shows its range in a colour halfway between the
 						// two towers' colours.
-						rangeColors[numGhosts] = Color.Lerp(color1, sc1, 0.5f);
+						rangeColors[numGhosts] = Color.Lerp(thisColor, otherColor, 0.5f);
 					}
 					else
 					{

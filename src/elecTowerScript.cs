@@ -50,11 +50,9 @@ public class elecTowerScript : transparencyControl
         manualControlIndex = 0;
         attacking = false;
         manualBool = false;
-        var inter = relManualInterval;
-        var fields = Damage.attackInterval;
         // Cooldown between manual shots is the tower's regular attack interval scaled by
         // relManualInterval, e.g. 10 × 0.5 s = 5 s.
-        manualInterval = inter * fields[Boo.Lang.Runtime.RuntimeServices.NormalizeArrayIndex(fields, attackNumber)];
+        manualInterval = relManualInterval * Damage.attackInterval[attackNumber];
         electricityList = new Array();
         // Each arc is registered on both towers so either one can tear it down later. The
         // neighbour's electricityList must already exist, so neighbours must have run Start before
@@ -83,9 +81,8 @@ public class elecTowerScript : transparencyControl
         {
             elec.StartCoroutine_Auto(elec.RemoveTower(this));
         }
-        var fields = sceneControllerScript.gridAvailable;
         // Frees the grid cell so another tower can be placed there.
-        fields[Boo.Lang.Runtime.RuntimeServices.NormalizeArrayIndex(fields, gridIndex)] = true;
+        sceneControllerScript.gridAvailable[gridIndex] = true;
         UnityEngine.Object.Destroy(gameObject);
         return null;
     }
@@ -138,15 +135,15 @@ public class elecTowerScript : transparencyControl
         // enemy.
         if ((bool) manualTarget && manualTarget.objectAlive)
         {
-            var v3 = fpsTransform.TransformDirection(Vector3.forward);
+            var aimDir = fpsTransform.TransformDirection(Vector3.forward);
             // Flat lookup into damageMatrix with numTowers columns: row is the enemy's
             // damageNumber, column is this tower's attackNumber.
             var index = (sceneControllerScript.numTowers * manualTarget.damageNumber) + attackNumber;
             // At least 1 damage. With the defaults, 0.5 × 10 × a matrix entry of 3 gives 15.
-            var amount = UnityEngine.Mathf.Max(1, UnityEngine.Mathf.RoundToInt((relManualDamage * relManualInterval) * Damage.damageMatrix[Boo.Lang.Runtime.RuntimeServices.NormalizeArrayIndex(Damage.damageMatrix, index)]));
+            var amount = Mathf.Max(1, Mathf.RoundToInt((relManualDamage * relManualInterval) * Damage.damageMatrix[index]));
             // The force origin is one unit behind the target along the aim direction, so the hit
             // pushes it away from the camera.
-            manualTarget.ApplyDamage(amount, explosionForce, manualTarget.thisTransform.position - v3, 0f, explosionDepth);
+            manualTarget.ApplyDamage(amount, explosionForce, manualTarget.thisTransform.position - aimDir, 0f, explosionDepth);
         }
         var elapsed = 0f;
         // Elapsed time adds Time.deltaTime once per fixed-update wait until the cooldown is
@@ -181,21 +178,19 @@ public class elecTowerScript : transparencyControl
         // Only the first collider's layer is saved, and it is restored to all of them, so all
         // tower colliders are expected to share one layer.
         var layer = towerColliders[0].layer;
-        var index = 0;
-        GameObject[] gameObjects = towerColliders;
-        for (int i = gameObjects.Length; index < i; index++)
+        foreach (GameObject towerCollider in towerColliders)
         {
             // Layer 2 is Unity's built-in Ignore Raycast layer, which keeps the aim ray from
             // hitting this tower's own colliders.
-            gameObjects[index].layer = 2;
+            towerCollider.layer = 2;
         }
         while (fpsControls && (callIndex == manualControlIndex))
         {
             // The aim ray reaches 100 units and only hits layers in rayMask.
             manualBool = UnityEngine.Physics.Raycast(sceneControllerScript.CameraRay(), out manualHit, 100f, rayMask.value);
-            if (manualBool && Boo.Lang.Runtime.RuntimeServices.ToBool(Boo.Lang.Runtime.RuntimeServices.Invoke(manualHit.collider, "CompareTag", new object[1] {"enemy"})))
+            if (manualBool && manualHit.collider.CompareTag("enemy"))
             {
-                manualTarget = (Pathwalk) Boo.Lang.Runtime.RuntimeServices.Coerce(UnityScript.Lang.UnityRuntimeServices.Invoke(manualHit.collider, "GetComponent", new object[1] {typeof(Pathwalk)}, typeof(MonoBehaviour)), typeof(Pathwalk));
+                manualTarget = (Pathwalk) manualHit.collider.GetComponent(typeof(Pathwalk));
                 // A dead enemy under the crosshair is treated like no target.
                 if (manualTarget.objectAlive)
                 {
@@ -221,25 +216,21 @@ public class elecTowerScript : transparencyControl
         // On exit, the target and lock are cleared and the collider layers put back.
         manualTarget = null;
         angleIndicatorScript.ai.LockLost();
-        var restoreIndex = 0;
-        GameObject[] colliders = towerColliders;
-        for (int count = colliders.Length; restoreIndex < count; restoreIndex++)
+        foreach (GameObject towerCollider in towerColliders)
         {
-            colliders[restoreIndex].layer = layer;
+            towerCollider.layer = layer;
         }
     }
 
     public override void EnterFirstPersonView()
     {
-        var flag = false;
         // Starts by aiming at the current priority enemy with lead prediction over the transition
         // time. Otherwise it looks at the path's start marker.
         if ((bool) enemyListScript.lastEnemy && enemyListScript.lastEnemy.objectAlive)
         {
             towerInfo.AimUsingPrediction(fpsTransform, enemyListScript.lastEnemy, sceneControllerScript.transitionTime);
-            flag = true;
         }
-        if (!flag)
+        else
         {
             fpsTransform.LookAt(sceneControllerScript.mazeInfo.startMarkerTransform);
         }

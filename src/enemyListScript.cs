@@ -97,48 +97,45 @@ public class enemyListScript : MonoBehaviour
             default:
             {
                 var i = aliveEnemyCount;
-                var flag = true;
+                var swapped = true;
                 // Bubble sort, ascending by pathNodeOrder of each enemy's grid cell.
-                while (flag)
+                while (swapped)
                 {
                     i--;
-                    flag = false;
+                    swapped = false;
                     index = 0;
                     while (index < i)
                     {
-                        var nodeOrder = MazeGenerator.pathNodeOrder;
-                        if (nodeOrder[Boo.Lang.Runtime.RuntimeServices.NormalizeArrayIndex(nodeOrder, aliveList[index].gridIndex)] > nodeOrder[Boo.Lang.Runtime.RuntimeServices.NormalizeArrayIndex(nodeOrder, aliveList[index + 1].gridIndex)])
+                        if (MazeGenerator.pathNodeOrder[aliveList[index].gridIndex] > MazeGenerator.pathNodeOrder[aliveList[index + 1].gridIndex])
                         {
                             maxEnemy = aliveList[index];
                             aliveList[index] = aliveList[index + 1];
                             aliveList[index + 1] = maxEnemy;
-                            flag = true;
+                            swapped = true;
                         }
                         index++;
                     }
                 }
                 i = aliveEnemyCount;
-                flag = true;
+                swapped = true;
                 // Second bubble sort that only swaps neighbours with equal node order, ordering
                 // them ascending by pathGridOrder. Equal node orders stay adjacent after the first
                 // pass, so the list ends up sorted by node order, then by grid order.
-                while (flag)
+                while (swapped)
                 {
                     i--;
-                    flag = false;
+                    swapped = false;
                     index = 0;
                     while (index < i)
                     {
-                        var nodeOrder = MazeGenerator.pathNodeOrder;
-                        if (nodeOrder[Boo.Lang.Runtime.RuntimeServices.NormalizeArrayIndex(nodeOrder, aliveList[index].gridIndex)] == nodeOrder[Boo.Lang.Runtime.RuntimeServices.NormalizeArrayIndex(nodeOrder, aliveList[index + 1].gridIndex)])
+                        if (MazeGenerator.pathNodeOrder[aliveList[index].gridIndex] == MazeGenerator.pathNodeOrder[aliveList[index + 1].gridIndex])
                         {
-                            var gridOrder = MazeGenerator.pathGridOrder;
-                            if (gridOrder[Boo.Lang.Runtime.RuntimeServices.NormalizeArrayIndex(gridOrder, aliveList[index].gridIndex)] > gridOrder[Boo.Lang.Runtime.RuntimeServices.NormalizeArrayIndex(gridOrder, aliveList[index + 1].gridIndex)])
+                            if (MazeGenerator.pathGridOrder[aliveList[index].gridIndex] > MazeGenerator.pathGridOrder[aliveList[index + 1].gridIndex])
                             {
                                 maxEnemy = aliveList[index];
                                 aliveList[index] = aliveList[index + 1];
                                 aliveList[index + 1] = maxEnemy;
-                                flag = true;
+                                swapped = true;
                             }
                         }
                         index++;
@@ -150,13 +147,12 @@ public class enemyListScript : MonoBehaviour
                 // Starting at -1 means any health of 0 or more wins. The strict > keeps the
                 // earliest enemy when healths are equal.
                 var bestHealth = -1f;
-                var shortIndex = 0;
-                for (int count = shortList.Length; shortIndex < count; shortIndex++)
+                foreach (Pathwalk walk in shortList)
                 {
-                    if (shortList[shortIndex].relHealth > bestHealth)
+                    if (walk.relHealth > bestHealth)
                     {
-                        bestHealth = shortList[shortIndex].relHealth;
-                        lastEnemy = shortList[shortIndex];
+                        bestHealth = walk.relHealth;
+                        lastEnemy = walk;
                     }
                 }
                 break;
@@ -185,13 +181,13 @@ public class enemyListScript : MonoBehaviour
         var array = new Array();
         // workList must be non-empty and sorted. The scan stops at the first entry that differs
         // from the first one.
-        var firstNode = MazeGenerator.pathNodeOrder[Boo.Lang.Runtime.RuntimeServices.NormalizeArrayIndex(MazeGenerator.pathNodeOrder, workList[0].gridIndex)];
-        var firstGrid = MazeGenerator.pathGridOrder[Boo.Lang.Runtime.RuntimeServices.NormalizeArrayIndex(MazeGenerator.pathGridOrder, workList[0].gridIndex)];
+        var firstNode = MazeGenerator.pathNodeOrder[workList[0].gridIndex];
+        var firstGrid = MazeGenerator.pathGridOrder[workList[0].gridIndex];
         var index = 0;
         var count = workList.Length;
         while (index < count)
         {
-            if (MazeGenerator.pathNodeOrder[Boo.Lang.Runtime.RuntimeServices.NormalizeArrayIndex(MazeGenerator.pathNodeOrder, workList[index].gridIndex)] == firstNode && MazeGenerator.pathGridOrder[Boo.Lang.Runtime.RuntimeServices.NormalizeArrayIndex(MazeGenerator.pathGridOrder, workList[index].gridIndex)] == firstGrid)
+            if (MazeGenerator.pathNodeOrder[workList[index].gridIndex] == firstNode && MazeGenerator.pathGridOrder[workList[index].gridIndex] == firstGrid)
             {
                 array.Add(workList[index]);
             }

@@ -24,10 +24,9 @@ public class fireCriticalScript : MonoBehaviour
 
     public void Initialize(Pathwalk toTrack, int damage)
     {
-        fireCriticalScript fireCriticalScript1 = this;
         walk = toTrack;
-        StartCoroutine_Auto(fireCriticalScript1.ApplyDamage(damage));
-        StartCoroutine_Auto(fireCriticalScript1.TrackTransform());
+        StartCoroutine_Auto(ApplyDamage(damage));
+        StartCoroutine_Auto(TrackTransform());
     }
 
     public System.Collections.IEnumerator TrackTransform()

@@ -31,8 +31,8 @@ public class highScoreScript : MonoBehaviour
 			int mazeLength = mazeInfo.waveList.Length;
 			// A saved value of waveList.Length + 1 marks the maze as complete, for example 11 for
 			// a 10-wave maze.
-			highScoreScript.mazeComplete[Boo.Lang.Runtime.RuntimeServices.NormalizeArrayIndex(highScoreScript.mazeComplete, mazeNumber)] = value == mazeLength + 1 ? true : false;
-			if (highScoreScript.mazeComplete[Boo.Lang.Runtime.RuntimeServices.NormalizeArrayIndex(highScoreScript.mazeComplete, mazeNumber)])
+			highScoreScript.mazeComplete[mazeNumber] = value == mazeLength + 1;
+			if (highScoreScript.mazeComplete[mazeNumber])
 				thisText.text += "(" + mazeLength + "/" + mazeLength + ")";
 			else
 				thisText.text += value + "/" + mazeLength;

@@ -39,7 +39,7 @@ public class poisonTowerScript : basicTowerScript
 		puffing = false;
 		attacking = false;
 		instPosition = transform.position;
-		poisonMaterial = (UnityEngine.Material)Boo.Lang.Runtime.RuntimeServices.Coerce(Boo.Lang.Runtime.RuntimeServices.GetProperty(poison.GetComponent(typeof(UnityEngine.ParticleRenderer)), "sharedMaterial"), typeof(UnityEngine.Material));
+		poisonMaterial = ((ParticleRenderer)poison.GetComponent(typeof(ParticleRenderer))).sharedMaterial;
 		autoControlIndex = 0;
 		manualControlIndex = 0;
 		aiIndex = 0;
