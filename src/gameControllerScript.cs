@@ -7,7 +7,7 @@ using System.Collections;
 /// the latest Awake always wins gc.
 /// </summary>
 [Serializable]
-public class @gameControllerScript : MonoBehaviour
+public class gameControllerScript : MonoBehaviour
 {
 	public string version = "1.0";
 	public float startupPause = 0.3f;
@@ -81,12 +81,11 @@ public class @gameControllerScript : MonoBehaviour
 
 	public void Awake()
 	{
-		gameControllerScript a = this;
-		@gameControllerScript.gc = this;
+		gameControllerScript.gc = this;
 		volumeTimer = 0;
 		// Computes volumeModifier from volumeTimer 0, giving full volume (1) before any fade has
 		// run.
-		a.SetVolumeModifier();
+		SetVolumeModifier();
 		realTimeElapsed = 0;
 		fadeVolumeIndex = 0;
 		fadeMusicIndex = 0;
@@ -153,7 +152,7 @@ public class @gameControllerScript : MonoBehaviour
 		yield return new WaitForSeconds(0.9f);
 		// Holding L skips the logo scene and goes straight to a new game with music muted.
 		if (Input.GetKey("l")) {
-		@gameControllerScript.currentMusicTrack = gameControllerScript.muteTrack;
+		gameControllerScript.currentMusicTrack = gameControllerScript.muteTrack;
 		NewGame();
 		} else LogoScene();
 		yield break;
@@ -161,21 +160,20 @@ public class @gameControllerScript : MonoBehaviour
 	
 	public IEnumerator WindowedCorrectionRoutine()
 	{
-		gameControllerScript a = this;
 		// Guards against overlapping window corrections; a call while one runs only yields a frame
 		// and does nothing.
-		if (!a.wcrRunning)
+		if (!wcrRunning)
 		{
-			a.wcrRunning = true;
+			wcrRunning = true;
 			yield return StartCoroutine(ScreenMethods.sm.SetWindowRes());
 			yield return null;
-			a.SetAspectRatio();
+			SetAspectRatio();
 			if (menuControllerScript.mc)
 			{
 				ScreenMethods.Initialize();
 				menuControllerScript.mc.DisplayNewResolution();
 			}
-			a.wcrRunning = false;
+			wcrRunning = false;
 		}
 		yield return null;
 		yield break;
@@ -183,7 +181,6 @@ public class @gameControllerScript : MonoBehaviour
 
 	public void Update()
 	{
-		@gameControllerScript g = this;
 		// Scaled real time: with fast-forward on and factor 1, a 0.016 s frame counts as 0.032 s.
 		// It keeps running while Time.timeScale is 0.
 		realTimeDelta = timeScaleFactor * globalTimeScale * (Time.realtimeSinceStartup - previousTime);
@@ -209,7 +206,7 @@ public class @gameControllerScript : MonoBehaviour
 		{
 			ScreenMethods.desktopHeight = Screen.currentResolution.height;
 			ScreenMethods.Initialize();
-			if (ScreenMethods.ResolutionCorrection()) StartCoroutine(g.WindowedCorrectionRoutine());
+			if (ScreenMethods.ResolutionCorrection()) StartCoroutine(WindowedCorrectionRoutine());
 		}
 	}
 
@@ -287,8 +284,7 @@ public class @gameControllerScript : MonoBehaviour
 
 	public void SetAspectRatio()
 	{
-		gameControllerScript g = this;
-		float screenAspect = g.camera.aspect;
+		float screenAspect = camera.aspect;
 		newRect = new Rect(0, 0, 1, 1);
 		if (Screen.fullScreen || Application.isEditor)
 		{
@@ -339,15 +335,13 @@ public class @gameControllerScript : MonoBehaviour
 	
 	public void QuitGame()
 	{
-		gameControllerScript a = this;
-		a.OnApplicationQuit();
+		OnApplicationQuit();
 	}
 
 	public void OnApplicationQuit()
 	{
-		gameControllerScript a = this;
 		if (menuControllerScript.mc) menuControllerScript.mc.CancelDialog();
-		if (!quitInProgress) StartCoroutine(a.DelayedQuit());
+		if (!quitInProgress) StartCoroutine(DelayedQuit());
 		// Quitting is cancelled until DelayedQuit sets allowQuitting, so the fade and splash can
 		// finish first.
 		if (!allowQuitting) Application.CancelQuit();
@@ -429,9 +423,8 @@ public class @gameControllerScript : MonoBehaviour
 
 	public void OnLevelWasLoaded(int l)
 	{
-		gameControllerScript a = this;
 		// Scene 0 is skipped because Start sets the aspect for it.
-		if (l != 0) a.SetAspectRatio();
+		if (l != 0) SetAspectRatio();
 	}
 
 	public IEnumerator FadeVolume(bool state, AudioListener listener)
@@ -439,7 +432,7 @@ public class @gameControllerScript : MonoBehaviour
 		int thisIndex;
 		// Each call takes a new index. An older fade stops at its next check and leaves
 		// volumeTimer where the newer one found it.
-		fadeVolumeIndex = checked(fadeVolumeIndex + 1);
+		fadeVolumeIndex++;
 		thisIndex = fadeVolumeIndex;
 		if (state)
 		{
@@ -491,51 +484,49 @@ public class @gameControllerScript : MonoBehaviour
 
 	public IEnumerator SelectTrack(int trackIndex)
 	{
-		bool tutorialPlaying;
-		@gameControllerScript a = this;
+		bool bossPlaying;
 		int i;
 		float e;
 
-		// Despite the name, this records whether the boss track was playing; only then does the
-		// new track fade in.
-		tutorialPlaying = IsTrackPlaying(bossTrack);
+		// Only when the boss track was playing does the new track fade in.
+		bossPlaying = IsTrackPlaying(bossTrack);
 		currentMusicTrack = trackIndex;
 		// A null clip slot is treated as mute rather than played.
 		if (currentMusicTrack != muteTrack)
-		if (a.musicTracks[currentMusicTrack] == null)
+		if (musicTracks[currentMusicTrack] == null)
 		{
 			currentMusicTrack = muteTrack;
 		}
-		a.fadeMusicIndex = checked(a.fadeMusicIndex + 1);
-		i = a.fadeMusicIndex;
+		fadeMusicIndex++;
+		i = fadeMusicIndex;
 		// Fades out at musicFadeRate per scaled second, so with rate 1 and full volume it takes
 		// about 1 s. A newer SelectTrack aborts this one.
-		for (e = musicFadeFactor; (e > 0)&&(i == a.fadeMusicIndex); e = e - a.musicFadeRate * realTimeDelta)
+		for (e = musicFadeFactor; (e > 0)&&(i == fadeMusicIndex); e = e - musicFadeRate * realTimeDelta)
 		{
-			a.AdjustMusicVolume(musicVolume, e);
+			AdjustMusicVolume(musicVolume, e);
 			yield return null;
 		}
-		if (i == a.fadeMusicIndex)
+		if (i == fadeMusicIndex)
 		{
-			a.musicSource.Stop();
+			musicSource.Stop();
 			if (currentMusicTrack != muteTrack)
 			{
-				a.musicSource.clip = a.musicTracks[currentMusicTrack];
-				if (tutorialPlaying)
+				musicSource.clip = musicTracks[currentMusicTrack];
+				if (bossPlaying)
 				{
-					a.AdjustMusicVolume(musicVolume, 0);
-					a.musicSource.Play();
+					AdjustMusicVolume(musicVolume, 0);
+					musicSource.Play();
 					// Fades in at half rate, about 2 s at rate 1.
-					for (e = 0; (e < 1)&&(i == a.fadeMusicIndex); e = e + 0.5f * a.musicFadeRate * realTimeDelta)
+					for (e = 0; (e < 1)&&(i == fadeMusicIndex); e = e + 0.5f * musicFadeRate * realTimeDelta)
 					{
-						a.AdjustMusicVolume(musicVolume, e);
+						AdjustMusicVolume(musicVolume, e);
 						yield return null;
 					}
 				}
 				else
 				{
-					a.AdjustMusicVolume(musicVolume, 1);
-					a.musicSource.Play();
+					AdjustMusicVolume(musicVolume, 1);
+					musicSource.Play();
 				}
 			}
 		}
