@@ -202,14 +202,6 @@ namespace Boo.Lang.Runtime
 			throw new InvalidOperationException("No operator " + operatorName + " for " + Describe(lhs) + " and " + Describe(rhs) + ".");
 		}
 
-		/// <summary>
-		/// A negative index counts from the end of the array.
-		/// </summary>
-		public static int NormalizeArrayIndex(System.Array array, int index)
-		{
-			return index < 0 ? index + array.Length : index;
-		}
-
 		private static void TargetOf(object target, out Type type, out BindingFlags flags)
 		{
 			if (target is Type)
