@@ -138,8 +138,7 @@ public class fpsMissileScript : MonoBehaviour {
 	}
 	
 	public void RotateObject(float rotationSpeed){
-		Vector3 aimVec=default(Vector3);
-		aimVec=targetPos-thisTransform.position;
+		Vector3 aimVec=targetPos-thisTransform.position;
 		// LookRotation needs a non-zero direction, so the missile does not turn when it is almost
 		// at the point.
 		if(aimVec.sqrMagnitude<0.001f)return;

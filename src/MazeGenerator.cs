@@ -1696,7 +1696,7 @@ public class MazeGenerator : MonoBehaviour {
 	public static Color BrightenColor(Color origColor) {
 		
 		// Starts below any channel value, so the largest of r, g, b becomes the scale factor.
-		float scaleFactor = 1 * -1;
+		float scaleFactor = -1;
 		
 		for (int i = 0 ; i < 3; i++) {
 			if (origColor[i] > scaleFactor){

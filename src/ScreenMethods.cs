@@ -175,7 +175,7 @@ public class ScreenMethods : MonoBehaviour
 	{
 		Resolution minRes = default(Resolution);
 		int minDif = 1000000;
-		int curDif = default(int);
+		int curDif;
 		foreach (Resolution resolution in sortedResolutions)
 		{
 			curDif = Mathf.Abs(resolution.height - nextPixelRes.height);
@@ -185,7 +185,7 @@ public class ScreenMethods : MonoBehaviour
 				minRes.height = resolution.height;
 			}
 		}
-		int minWid = default(int);
+		int minWid = 0;
 		if (nextFullScreen)
 		{
 			minDif = 1000000;

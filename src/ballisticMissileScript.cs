@@ -343,7 +343,7 @@ public class ballisticMissileScript : transparencyControl {
 	}
 	
 	public void InvokeDestroyMissile () {
-		dir = 1 * -1;
+		dir = -1;
 		theTarget = null;
 		if(!destroyInvoked){
 			destroyInvoked = true;

@@ -78,7 +78,7 @@ public class buttonScript : MonoBehaviour
 		{
 			if ( (mouseOver || prepped) )
 			{
-				sceneControllerScript.selectedButton = (-1);
+				sceneControllerScript.selectedButton = -1;
 				menuControllerScript.mouseOverMenu = false;
 			}
 		}
@@ -332,7 +332,7 @@ public class buttonScript : MonoBehaviour
 			mouseOver = false;
 			if ( !(selected) )
 			{
-				sceneControllerScript.selectedButton = (-1);
+				sceneControllerScript.selectedButton = -1;
 				menuControllerScript.mouseOverMenu = false;
 			}
 			prepped = selected;
@@ -371,7 +371,7 @@ public class buttonScript : MonoBehaviour
 			if ( prepped )
 			{
 				prepped = false;
-				sceneControllerScript.selectedButton = (-1);
+				sceneControllerScript.selectedButton = -1;
 				menuControllerScript.mouseOverMenu = false;
 			}
 		}

@@ -54,50 +54,46 @@ public class buttonTrackingScript : MonoBehaviour
 	
 	public virtual void LateUpdate ()
 	{
-		Vector3 theViewportPoint = default(Vector3);
-		Vector3 pointToRect = default(Vector3);
-		Vector3 v = default(Vector3);
-		Vector3 v2 = default(Vector3);
-		Vector3 v3 = default(Vector3);
-		Vector3 v4 = default(Vector3);
-		theViewportPoint = (R + M.MultiplyPoint3x4(theCamera.WorldToViewportPoint(trackingPoint)));
+		Vector3 edge;
+		Vector3 corner;
+		Vector3 theViewportPoint = (R + M.MultiplyPoint3x4(theCamera.WorldToViewportPoint(trackingPoint)));
 		// z is cleared so the cross products below point only along z.
 		theViewportPoint.z = 0;
-		pointToRect = (theViewportPoint - rectCenter) - R;
+		Vector3 pointToRect = (theViewportPoint - rectCenter) - R;
 		if ( !(localBoundary.Contains(pointToRect)) )
 		{
 			if ( pointToRect.y > (pointToRect.x * slope) )
 			{
-				if ( pointToRect.y > ((1 * -1 * pointToRect.x) * slope) )
+				if ( pointToRect.y > (-pointToRect.x * slope) )
 				{
-					v2 = new Vector3(localBoundary.xMax, localBoundary.yMax);
-					v = (new Vector3(localBoundary.xMin, localBoundary.yMax)) - v2;
+					corner = new Vector3(localBoundary.xMax, localBoundary.yMax);
+					edge = (new Vector3(localBoundary.xMin, localBoundary.yMax)) - corner;
 				}
 				else
 				{
-					v2 = new Vector3(localBoundary.xMin, localBoundary.yMax);
-					v = (new Vector3(localBoundary.xMin, localBoundary.yMin)) - v2;
+					corner = new Vector3(localBoundary.xMin, localBoundary.yMax);
+					edge = (new Vector3(localBoundary.xMin, localBoundary.yMin)) - corner;
 				}
 			}
 			else
 			{
-				if ( pointToRect.y > ((1 * -1 * pointToRect.x) * slope) )
+				if ( pointToRect.y > (-pointToRect.x * slope) )
 				{
-					v2 = new Vector3(localBoundary.xMax, localBoundary.yMin);
-					v = (new Vector3(localBoundary.xMax, localBoundary.yMax)) - v2;
+					corner = new Vector3(localBoundary.xMax, localBoundary.yMin);
+					edge = (new Vector3(localBoundary.xMax, localBoundary.yMax)) - corner;
 				}
 				else
 				{
-					v2 = new Vector3(localBoundary.xMin, localBoundary.yMin);
-					v = (new Vector3(localBoundary.xMax, localBoundary.yMin)) - v2;
+					corner = new Vector3(localBoundary.xMin, localBoundary.yMin);
+					edge = (new Vector3(localBoundary.xMax, localBoundary.yMin)) - corner;
 				}
 			}
-			v3 = Vector3.Cross(pointToRect, v);
-			v4 = Vector3.Cross(v2, v);
+			Vector3 pointCross = Vector3.Cross(pointToRect, edge);
+			Vector3 cornerCross = Vector3.Cross(corner, edge);
 			// This scales the point onto the chosen edge by the ratio of the z cross products. For
 			// example, (0.9, 0.1) against a right edge at 0.45 becomes (0.45, 0.05).
-			pointToRect *= Vector3.Dot(v4, v3);
-			pointToRect /= v3.sqrMagnitude;
+			pointToRect *= Vector3.Dot(cornerCross, pointCross);
+			pointToRect /= pointCross.sqrMagnitude;
 			theViewportPoint = (pointToRect + rectCenter) + R;
 		}
 		thisTransform.position = theViewportPoint;

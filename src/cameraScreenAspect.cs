@@ -26,8 +26,7 @@ public class cameraScreenAspect : MonoBehaviour
 	}
 	public static Rect CalculateNewRect(Rect oldRect, Rect newRect)
 	{
-		Rect ret = default(Rect);
-		ret = new Rect(0f, 0f, 1f, 1f);
+		Rect ret = new Rect(0f, 0f, 1f, 1f);
 		// A tall viewport is letterboxed horizontally, so only x and width are scaled into it.
 		if (newRect.width < newRect.height)
 		{

@@ -64,7 +64,7 @@ public class elecButtonScript : MonoBehaviour
 	/// </summary>
 	public static void FindPartners ( int index, towerInfo thisTowerInfo  )
 	{
-		numGhosts = (-1);
+		numGhosts = -1;
         NeighborhoodPartners.Clear();
         canBuild = MazeGenerator.gridMelee[index];
         if (canBuild)

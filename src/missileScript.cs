@@ -118,24 +118,22 @@ public class missileScript : MonoBehaviour {
 	/// and a positive root exists.
 	/// </summary>
 	public void RotateWithPrediction(float rotationSpeed){
-		Vector3 aimVec=default(Vector3);
-		Vector3 lootVel=default(Vector3);
-		float descr=default(float);
-		float sol_A=default(float);
-		float sol_B=default(float);
-		float sol_C=default(float);
-		Vector3 solVec=default(Vector3);
+		Vector3 targetVel;
+		float descr;
+		float sol_A;
+		float sol_B;
+		float sol_C;
 		
-		aimVec=theTarget.thisTransform.position-thisTransform.position;
-		solVec=aimVec;
+		Vector3 aimVec=theTarget.thisTransform.position-thisTransform.position;
+		Vector3 solVec=aimVec;
 		if(finalVelocity>theTarget.currentSpeed){
 			sol_A=1/(theTarget.currentSpeed*theTarget.currentSpeed-finalVelocity*finalVelocity);
-			lootVel=theTarget.WorldVelocity();
-			sol_B=2*sol_A*Vector3.Dot(aimVec,lootVel);
+			targetVel=theTarget.WorldVelocity();
+			sol_B=2*sol_A*Vector3.Dot(aimVec,targetVel);
 			sol_C=sol_A*aimVec.sqrMagnitude;
 			descr=sol_B*sol_B-4*sol_C;
 			// With no real root the missile aims at the target's current position.
-			if(descr>0)solVec+=0.5f*(Mathf.Sqrt(descr)-sol_B)*lootVel;
+			if(descr>0)solVec+=0.5f*(Mathf.Sqrt(descr)-sol_B)*targetVel;
 		}
 		
 		if(solVec.sqrMagnitude<0.001f)return;
