@@ -6,15 +6,15 @@ using UnityScript.Lang;
 public class ballisticSiloScript : transparencyControl
 {
 
-	public static float relArcDepth = (float)0.25;
-	public float initialDistance = (float)0.5;
+	public static float relArcDepth = 0.25f;
+	public float initialDistance = 0.5f;
 	public GameObject missile;
-	public float openingSpeed = (float)1;
-	public float closingSpeed = (float)1;
-	public float relPreLaunchDelay = (float)0.12;
-	public float relOpenDelay = (float)0.29;
-	public float relPostLaunchDelay = (float)0.59;
-	public float camTransitionTime = (float)1;
+	public float openingSpeed = 1f;
+	public float closingSpeed = 1f;
+	public float relPreLaunchDelay = 0.12f;
+	public float relOpenDelay = 0.29f;
+	public float relPostLaunchDelay = 0.59f;
+	public float camTransitionTime = 1f;
 	public Transform fpsAssembly;
 	public Transform fpsAssemblyMarker;
 	public AudioClip openingSound;
@@ -22,11 +22,11 @@ public class ballisticSiloScript : transparencyControl
 	public accelLookScript accelLookInstance;
 	private Animation openingAnim;
 	private bool launchSuccessful = new bool();
-	public static int siloHUDIndex = (int)4;
+	public static int siloHUDIndex = 4;
 	private ballisticMissileScript currFpsMisControl;
 	private bool waitingInFpsMode = new bool();
 	public static ballisticMissileScript fpsMisControl;
-	private int manualControlIndex = (int)0;
+	private int manualControlIndex = 0;
 	private bool transitionComplete = new bool();
 	private bool positioningAssembly = new bool();
 	private float openingAnimLength;
@@ -110,7 +110,7 @@ public class ballisticSiloScript : transparencyControl
 			while (!enemyListScript.lastEnemy || !enemyListScript.lastEnemy.objectAlive)
 				yield return new WaitForFixedUpdate();
 
-			localTimer = (float)0;
+			localTimer = 0f;
 			delay = RenteRa.RandomPause(this.relPreLaunchDelay * this.netInterval);
 
 			while (localTimer < delay)
@@ -142,13 +142,13 @@ public class ballisticSiloScript : transparencyControl
 				currFpsMisControl.InitializeMissile();
 				// Turns the missile from facing forward to facing up before moving it
 				// initialDistance out of the silo.
-				currFpsMisControl.thisTransform.Rotate((float)90 * -1 * Vector3.right);
+				currFpsMisControl.thisTransform.Rotate(-90f * Vector3.right);
 				currFpsMisControl.thisTransform.Translate(Vector3.forward * initialDistance);
 				ballisticSiloScript.currentMissileList.Add(currFpsMisControl);
 				currFpsMisControl.Initialize();
 				currFpsMisControl.SetShader(this.transparencyState);
 				if (sceneControllerScript.fpsView && sceneControllerScript.fpsTransitionComplete)
-					currFpsMisControl.SetTransparency(sceneControllerScript.towerTransparency, (float)0, this.waitingInFpsMode);
+					currFpsMisControl.SetTransparency(sceneControllerScript.towerTransparency, 0f, this.waitingInFpsMode);
 
 				// A first-person request arrived while no missile was in flight, so this new
 				// missile becomes the camera's subject.
@@ -161,7 +161,7 @@ public class ballisticSiloScript : transparencyControl
 				}
 			}
 
-			localTimer = (float)0;
+			localTimer = 0f;
 			delay = RenteRa.RandomPause(this.relOpenDelay * this.netInterval);
 
 			while (localTimer < delay)
@@ -180,7 +180,7 @@ public class ballisticSiloScript : transparencyControl
 			if (this.launchSuccessful)
 			{
 				this.launchSuccessful = false;
-				localTimer = (float)0;
+				localTimer = 0f;
 				delay = RenteRa.RandomPause(this.relPostLaunchDelay * this.netInterval);
 				while (localTimer < delay)
 				{
@@ -206,7 +206,7 @@ public class ballisticSiloScript : transparencyControl
 
 	public override void EnterFirstPersonView()
 	{
-		angleIndicatorScript.chargeLevel = (float)0;
+		angleIndicatorScript.chargeLevel = 0f;
 		var trackingTarget = false;
 
 		if (enemyListScript.lastEnemy && enemyListScript.lastEnemy.objectAlive)
@@ -327,7 +327,7 @@ public class ballisticSiloScript : transparencyControl
 		diameter = Vector3.Distance(startingPosition, fpsAssemblyMarker.position);
 		// Duration grows with the square root of the travel distance. For example, a distance of 2
 		// gives sqrt(pi) ≈ 1.77 times camTransitionTime.
-		duration = camTransitionTime * Mathf.Sqrt((float)0.5 * Mathf.PI * diameter);
+		duration = camTransitionTime * Mathf.Sqrt(0.5f * Mathf.PI * diameter);
 		localTime = 0;
 		while (localTime < duration)
 		{
@@ -359,7 +359,7 @@ public class ballisticSiloScript : transparencyControl
 	{
 		// The arc pivots about a point below the midpoint, lowered by relArcDepth times the
 		// distance (0.25 × 4 = 1 for a distance of 4), so the slerp path bows upward.
-		var stationPosition = (sunrise + sunset) * (float)0.5;
+		var stationPosition = (sunrise + sunset) * 0.5f;
 		stationPosition.y = stationPosition.y - relArcDepth * dia;
 		var riseRelPos = sunrise - stationPosition;
 		var setRelPos = sunset - stationPosition;

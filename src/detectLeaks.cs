@@ -21,15 +21,15 @@ public class detectLeaks : MonoBehaviour {
 		
 		while (true) {
 			if (continuousUpdate || Input.GetKey ("l")) {
-				countList[1] = (int)Object.FindObjectsOfType(typeof(Texture)).Length;
+				countList[1] = Object.FindObjectsOfType(typeof(Texture)).Length;
 				yield return null;
-				countList[3] = (int)Object.FindObjectsOfType(typeof(Mesh)).Length;
+				countList[3] = Object.FindObjectsOfType(typeof(Mesh)).Length;
 				yield return null;
-				countList[4] = (int)Object.FindObjectsOfType(typeof(GameObject)).Length;
+				countList[4] = Object.FindObjectsOfType(typeof(GameObject)).Length;
 				yield return null;
-				countList[5] = (int)Object.FindObjectsOfType(typeof(Component)).Length;
+				countList[5] = Object.FindObjectsOfType(typeof(Component)).Length;
 				yield return null;
-				countList[6] = (int)Object.FindObjectsOfType(typeof(Material)).Length;
+				countList[6] = Object.FindObjectsOfType(typeof(Material)).Length;
 			}
 			yield return null;
 		}

@@ -93,7 +93,7 @@ public class gameControllerScript : MonoBehaviour
 		allowQuitting = false;
 		wcrRunning = false;
 		Application.runInBackground = false;
-		Application.targetFrameRate = (int)theFrameRate;
+		Application.targetFrameRate = theFrameRate;
 		// Music volume is driven directly by AdjustMusicVolume, so it must not be scaled again by
 		// AudioListener.volume.
 		musicSource.ignoreListenerVolume = true;

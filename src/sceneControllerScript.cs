@@ -258,7 +258,7 @@ public class sceneControllerScript : MonoBehaviour {
 	public AudioClip gameCompleteSound;
 	private float thisMaxVolume;
 	private float thisVolVelocity;
-	public  static int minCreditForSound = (int)(43 * 1f);
+	public  static int minCreditForSound = 43;
 
 	// GameObjects
 	public GameObject bastoidCollider;
@@ -472,12 +472,12 @@ public class sceneControllerScript : MonoBehaviour {
 				if(indexC == indexG && gridSelected){ // This is the last choice we selected, and we may have done something to it
 					// However, this last possibly selected position is not occupied ... display a build box
 					// or is occupied, but we are not in Level Editor mode
-					if(gridOccupied[indexG]) StartCoroutine(AdjustDisplayBox((int)(10 + ((towerInfo)gridTower[indexC]).attackNumber), (GameObject)((towerInfo)gridTower[indexC]).displayBox));
+					if(gridOccupied[indexG]) StartCoroutine(AdjustDisplayBox(10 + ((towerInfo)gridTower[indexC]).attackNumber, ((towerInfo)gridTower[indexC]).displayBox));
 					else if(mazeEditor) StartCoroutine(AdjustDisplayBox(-1, editDisplayBox));
 					else StartCoroutine(AdjustDisplayBox(-1, buildDisplayBox));
 				}
 				else{// Otherwise the last grid position we were looking at is occupied, and we may still be looking at it
-					if(gridOccupied[indexC]) StartCoroutine(AdjustDisplayBox((int)(10 + ((towerInfo)gridTower[indexC]).attackNumber), (GameObject)((towerInfo)gridTower[indexC]).displayBox));
+					if(gridOccupied[indexC]) StartCoroutine(AdjustDisplayBox(10 + ((towerInfo)gridTower[indexC]).attackNumber, ((towerInfo)gridTower[indexC]).displayBox));
 					// Or its not occupied, so use the default level creation message
 					else StartCoroutine(AdjustDisplayBox(-2, defaultDisplayBox));
 				}
@@ -1275,7 +1275,7 @@ public class sceneControllerScript : MonoBehaviour {
 		// partner.
 		if(((towerInfo)gridTower[indexG]).attackNumber < Damage.electricA){
 			numRangeIndicators = 0;
-			currentRangeIndicators[0] = rangeIndicators[(int)((towerInfo)gridTower[indexG]).attackNumber];
+			currentRangeIndicators[0] = rangeIndicators[((towerInfo)gridTower[indexG]).attackNumber];
 			currentRangeIndicators[0].SetRangeColor(CurrentTowerColor(gridTower[indexG]));
 			currentRangeIndicators[0].SetTransform(groundMarkTransform.position, Quaternion.identity);
 			currentRangeIndicators[0].SetGhostRangeActive(false, true);
@@ -1469,7 +1469,7 @@ public class sceneControllerScript : MonoBehaviour {
 				float thisWaveDifficulty = mazeLengthDifficultyFactor * wave.difficulty * EaseInDifficulty(waveNum);
 				// Only the first group's size is used to estimate the whole wave's enemy count for
 				// the displayed per-enemy credit. wave.bastoids must not be empty.
-				yield return StartCoroutine(WaveStart(wave, thisWaveDifficulty, (int)(totalBastoids * (int)amountPerGroup[0]), round));
+				yield return StartCoroutine(WaveStart(wave, thisWaveDifficulty, totalBastoids * (int)amountPerGroup[0], round));
 				// Each nested wave phase can end on game over or a new round; the check after
 				// every phase keeps stale coroutines from continuing.
 				if(!playing || currentRound != round) yield break;
@@ -1493,7 +1493,7 @@ public class sceneControllerScript : MonoBehaviour {
 			Array amountPerGroup = new Array();
 			foreach(GameObject bastoid in wave.bastoids){amountPerGroup.Add(((Pathwalk)bastoid.GetComponent(typeof(Pathwalk))).NumberOfBastoids(false));}
 			int totalBastoids = wave.bastoids.Length;
-			yield return StartCoroutine(WaveStart(wave, wave.difficulty, (int)(totalBastoids * (int)amountPerGroup[0]), round));
+			yield return StartCoroutine(WaveStart(wave, wave.difficulty, totalBastoids * (int)amountPerGroup[0], round));
 			if(!playing || currentRound != round) yield break;
 			yield return StartCoroutine(WaveDetails(wave, wave.difficulty, totalBastoids, (int[])amountPerGroup.ToBuiltin(typeof(int)), round));
 			if(!playing || currentRound != round) yield break;
@@ -1890,7 +1890,7 @@ public class sceneControllerScript : MonoBehaviour {
 		// Clamps lives to 0..lives, so a leak never drives it negative and a negative num can
 		// never raise it.
 		int oldState = lives - num;
-		lives = (int)Mathf.Clamp(oldState, 0, lives);
+		lives = Mathf.Clamp(oldState, 0, lives);
 		if(lives > -1) livesIndicator.text = lives.ToString();
 		// Leaks might continue after the game is over, don't end the game 2x
 		if(playing){
@@ -2057,7 +2057,7 @@ public class sceneControllerScript : MonoBehaviour {
 			// (1/lightAdjustRate), so each call adds about amount in total. Light falls off
 			// exponentially: 60 towers with cameraLightFade 60 give about 37% of the original.
 			numTowersOnScreen += amount * lightAdjustRate * gameControllerScript.realTimeDelta;
-			cameraLight.intensity = (float)origCamLightIntensity * Mathf.Exp(-numTowersOnScreen/cameraLightFade);
+			cameraLight.intensity = origCamLightIntensity * Mathf.Exp(-numTowersOnScreen/cameraLightFade);
 			currentTime += gameControllerScript.realTimeDelta;
 			yield return null;
 		}
@@ -2067,7 +2067,7 @@ public class sceneControllerScript : MonoBehaviour {
 		yield return null;
 		if(adjustingLight == false && playing){
 			numTowersOnScreen = Mathf.Round(numTowersOnScreen);
-			cameraLight.intensity = (float)origCamLightIntensity * Mathf.Exp(-numTowersOnScreen/cameraLightFade);
+			cameraLight.intensity = origCamLightIntensity * Mathf.Exp(-numTowersOnScreen/cameraLightFade);
 		}
 	}
 
@@ -2085,7 +2085,7 @@ public class sceneControllerScript : MonoBehaviour {
 		GameObject hGO = (GameObject)Instantiate(tower, buildPosition, Quaternion.identity);
 		gridTower[indexG] = hGO.GetComponent(typeof(towerInfo));
 		((towerInfo)gridTower[indexG]).gridIndex = indexG;
-		if(sc) {sc.StartCoroutine(sc.AdjustCredit(Damage.towerCost[(int)((towerInfo)gridTower[indexG]).attackNumber] * -1, buildPosition, true, true)); sc.StartCoroutine(sc.AdjustLevelLight(1.0f));}
+		if(sc) {sc.StartCoroutine(sc.AdjustCredit(Damage.towerCost[((towerInfo)gridTower[indexG]).attackNumber] * -1, buildPosition, true, true)); sc.StartCoroutine(sc.AdjustLevelLight(1.0f));}
 	}
 
 	// Sells the selected tower and refunds part of its cost
@@ -2095,7 +2095,7 @@ public class sceneControllerScript : MonoBehaviour {
 		gridOccupied[indexG] = false;
 		StartSellTower((towerInfo)gridTower[indexG], false);
 		// Refund is the cost times mazeInfo.towerSaleRatio, rounded by GameRounding.
-		if(sc) {sc.StartCoroutine(sc.AdjustCredit(RenteRa.GameRounding(Damage.towerCost[(int)((towerInfo)gridTower[indexG]).attackNumber] * mazeInfo.towerSaleRatio), ((towerInfo)gridTower[indexG]).transform.position, true, true)); sc.StartCoroutine(sc.AdjustLevelLight(-1.0f));}
+		if(sc) {sc.StartCoroutine(sc.AdjustCredit(RenteRa.GameRounding(Damage.towerCost[((towerInfo)gridTower[indexG]).attackNumber] * mazeInfo.towerSaleRatio), ((towerInfo)gridTower[indexG]).transform.position, true, true)); sc.StartCoroutine(sc.AdjustLevelLight(-1.0f));}
 	}
 
 	// towerInfo.SellTower is a coroutine in some towers (fire, poison) and returns null in the others;
