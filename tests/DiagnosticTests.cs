@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Job 20: the diagnostic and small display scripts, each on the objects it is put on.</summary>
+/// <summary>The diagnostic and small display scripts, each on the objects it is put on.</summary>
 public class DiagnosticTests : GameTest
 {
 	static Autowaypoint Waypoint(float x, float z)

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 13 (maze editor) and the editor's rules.
+// The maze editor and its rules.
 public class EditorTests : GameTest
 {
 	// The default user maze: an end at 16, the start at 73 (row 8, column 1).

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 10 (first-person tower).
+// The first-person tower view.
 public class FirstPersonTests : GameTest
 {
 	const int Electric = 4, Cell = 68;

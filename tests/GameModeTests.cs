@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 6 (original mode) and 7 (unlimited mode), played in the demo, as every install without a key is.
+// The original and unlimited modes, played in the demo, as every install without a key is.
 public class GameModeTests : GameTest
 {
 

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Job 19 (in-game info): the info box (typewriterText, its logo turned by rotateAroundY) follows what the mouse
+// The in-game info: the info box (typewriterText, its logo turned by rotateAroundY) follows what the mouse
 // is over, the wave's box (waveInfoBox) shows its enemies' HP and credit, the countdown counts, the credit
 // labels (creditIndScript) show the credit gained or spent, the health bars follow the enemies, and the
 // alarm sounds on a boss wave.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 2: scene 0 boots into the logo scene (1), which goes on to the new game (2) or, in demo
+/// <summary>Scene 0 boots into the logo scene (1), which goes on to the new game (2) or, in demo
 /// with introSplash set, to the splash scene (3); the quit splash holds until the game quits.</summary>
 public class LogoSplashTests : GameTest
 {

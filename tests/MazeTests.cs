@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 5 (choose and load a maze) and the maze tracing it rests on.
+// Choosing and loading a maze, and the maze tracing it rests on.
 public class MazeTests : GameTest
 {
 	const string Fork = "bbbbbbbbbbbbbsbbbbbbbbpbbbbbbbbpbbbbbbbbpbbbbbpppppppbbpbbbbbpbbpbbbbbpbbebbbbbebbbbbbbbbb";

@@ -3,8 +3,8 @@ using UnityEngine;
 using Xunit;
 
 // The menu of the game scene (menuControllerScript) joined to sceneControllerScript and gameControllerScript,
-// played through the scene's buttons: jobs 4 (licence or demo), 5 (the countdown's part), 12 (pause and
-// fast-forward), 16 (settings), 17 (quit) and 18 (tutorial).
+// played through the scene's buttons: licence or demo, the countdown's part of loading a maze, pause and
+// fast-forward, settings, quit and the tutorial.
 public class MenuTests : GameTest
 {
 	/// <summary>Clicks a point of the immediate-mode GUI (pixels from the top left, as OnGUI places them).</summary>

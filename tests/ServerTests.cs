@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 3 (version check), 14 (high scores online) and 15 (maze browser), served by the server stand-in
+// The version check, the high scores online and the maze browser, served by the server stand-in
 // (stubs/GameServer) started in this process on a free loopback port with its own data folder. The game
 // reaches it through http_proxy, as the README shows, so no address of the game changes.
 public class ServerTests : GameTest
@@ -42,7 +42,7 @@ public class ServerTests : GameTest
 
 	static bool Drawn(string text) { return Host.drawnText.Contains(text); }
 
-	// ---------------- job 3 ----------------
+	// ---------------- the version check ----------------
 
 	const string NewVersionURL = "http://www.studio.example/new/wtd-1.1.html";
 
@@ -92,7 +92,7 @@ public class ServerTests : GameTest
 		Assert.Empty(Host.openedURLs);
 	}
 
-	// ---------------- the high-score dialog (job 14) ----------------
+	// ---------------- the high-score dialog ----------------
 
 	/// <summary>The dialog's layout, as its inspector held it: x and y of the background are offsets from
 	/// the screen centre, the controls are placed in it; collapsed, the lower controls move 150 up.</summary>
@@ -212,7 +212,7 @@ public class ServerTests : GameTest
 		Until(() => !d.enabled);
 	}
 
-	// ---------------- the maze browser (job 15) ----------------
+	// ---------------- the maze browser ----------------
 
 	static readonly string[][] sharedMazes =
 	{

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Jobs 8 (build, upgrade, sell towers) and 9 (towers attack, enemies react), and the rules they rest on.
+// Building, upgrading and selling towers, towers attacking and enemies reacting, and the rules they rest on.
 public class TowerTests : GameTest
 {
 	// The buy ring's buttons (SceneBuilder): turret, ice, fire, poison (melee), electric, silo.

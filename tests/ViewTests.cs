@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Job 11 (the camera): the view turns around the board by a drag off the board or the arrow keys, and the
+// The camera: the view turns around the board by a drag off the board or the arrow keys, and the
 // View button, a double click or cameraResetScript turn it back.
 public class ViewTests : GameTest
 {
