@@ -234,8 +234,4 @@ public class Countdown : MonoBehaviour
 		mainColor = (Color.Lerp(Countdown.hiColor, Countdown.loColor, RenteRa.EasyEase(Mathf.PingPong((2) * theTime, 1))));
 		theText.material.color = mainColor * theMainColor;
 	}
-
-	public void Main()
-	{
-	}
 }

@@ -117,8 +117,4 @@ public class Guide : MonoBehaviour
 		this.graphicsTex.color = tempColor;
 		this.thisTransform.localScale = (Vector3.Lerp(scale, this.maxScale, t));
 	}
-
-	public void Main()
-	{
-	}
 }

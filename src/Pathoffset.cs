@@ -30,9 +30,4 @@ public class Pathoffset : MonoBehaviour
             }
       }
     
-    public void Main()
-      {
-        
-      }
-    
   }

@@ -214,7 +214,4 @@ public class ScreenMethods : MonoBehaviour
 		}
 		return total;
 	}
-	public void Main()
-	{
-	}
 }

@@ -106,9 +106,4 @@ public class alarmScript : MonoBehaviour
             }
       }
     
-    public void Main()
-      {
-        
-      }
-    
   }

@@ -24,8 +24,4 @@ public class animateRotation : MonoBehaviour
 		// scene parameter, so all instances stay in step.
 		toRotate.rotation = Quaternion.Euler(0, relRotSpeed * sceneControllerScript.rotationParameter, 0);
 	}
-
-	public void Main()
-	{
-	}
 }

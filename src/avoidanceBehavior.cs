@@ -128,8 +128,4 @@ public class avoidanceBehavior : MonoBehaviour
 			}
 		}
 	}
-
-	public virtual void Main()
-	{
-	}
 }

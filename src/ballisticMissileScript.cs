@@ -390,9 +390,5 @@ public class ballisticMissileScript : transparencyControl {
 	public void ExitFirstPersonView () {
 		fpsView = false;
 	}
-	
-	
-	public override void Main () {
-	}
 
 }

@@ -426,8 +426,4 @@ public class ballisticSiloScript : transparencyControl
 			i = i + 1;
 		}
 	}
-	
-	public override void Main()
-	{
-	}
 }

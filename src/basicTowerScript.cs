@@ -74,7 +74,4 @@ public class basicTowerScript : transparencyControl
 			k = k + 1;
 		}
 	}
-	public override void Main()
-	{
-	}
 }

@@ -174,8 +174,4 @@ public class blobBastoidBehavior : MonoBehaviour
 		float f = Mathf.Lerp(renBaseShine, Pathwalk.relFlashShininess * renBaseShine, t);
 		mat.SetFloat("_Shininess", f);
 	}
-
-	public virtual void Main()
-	{
-	}
 }

@@ -32,8 +32,4 @@ public class buttonRelayScript : MonoBehaviour
 		theButton.OnMouseUp();
 	}
 	
-	public virtual void Main ()
-	{
-	}
-	
 }

@@ -30,8 +30,4 @@ public class buttonScreenAspect : MonoBehaviour
 		gameControllerScript.AdjustPosition(base.transform, this.originalPosition);
 		gameControllerScript.AdjustScale(base.transform, this.originalScale);
 	}
-
-	public void Main()
-	{
-	}
 }

@@ -377,8 +377,4 @@ public class buttonScript : MonoBehaviour
 		}
 		this.HighlightButton();
 	}
-	
-	public virtual void Main ()
-	{
-	}
 }

@@ -99,8 +99,4 @@ public class buttonTrackingScript : MonoBehaviour
 		thisTransform.position = theViewportPoint;
 	}
 	
-	public virtual void Main ()
-	{
-	}
-	
 }

@@ -73,9 +73,4 @@ public class cameraResetScript : MonoBehaviour
         yield break;
       }
     
-    public void Main()
-      {
-        
-      }
-    
   }

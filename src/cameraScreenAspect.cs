@@ -45,7 +45,4 @@ public class cameraScreenAspect : MonoBehaviour
 		}
 		return ret;
 	}
-	public void Main()
-	{
-	}
 }

@@ -206,8 +206,4 @@ public class circleBastoidBehavior : MonoBehaviour
 		float f = Mathf.Lerp(renBaseShine, Pathwalk.relFlashShininess * renBaseShine, t);
 		mat.SetFloat("_Shininess", f);
 	}
-
-	public virtual void Main()
-	{
-	}
 }

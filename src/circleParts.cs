@@ -8,8 +8,4 @@ public class circleParts : MonoBehaviour
 	/// Parts that shrink in this order when the circle enemy is destroyed.
 	/// </summary>
 	public Transform[] partsList;
-
-	public virtual void Main()
-	{
-	}
 }

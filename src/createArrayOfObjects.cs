@@ -46,9 +46,4 @@ public class createArrayOfObjects : MonoBehaviour
             }
       }
     
-    public void Main()
-      {
-        
-      }
-    
   }

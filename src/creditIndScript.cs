@@ -145,8 +145,4 @@ public class creditIndScript : MonoBehaviour
 			}
 		}
 	}
-
-	public void Main()
-	{
-	}
 }

@@ -111,8 +111,4 @@ public class currencyScript : MonoBehaviour
 		this.currencyText.text = currSymbol + sceneControllerScript.displayCredit;
 		this.guideCurrency.text = currSymbol;
 	}
-
-	public void Main()
-	{
-	}
 }

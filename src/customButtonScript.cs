@@ -69,8 +69,4 @@ public class customButtonScript : MonoBehaviour
 	{
 	}
 	
-	public virtual void Main ()
-	{
-	}
-	
 }

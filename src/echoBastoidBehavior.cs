@@ -157,8 +157,4 @@ public void SetBaseProperty(Material mat, float t) {
 	float lerped = Mathf.Lerp(renBaseShine, Pathwalk.relFlashShininess * renBaseShine, t);
 	mat.SetFloat("_Shininess", lerped);
 }
-
-public void Main () {
-	
-}
 }

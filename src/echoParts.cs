@@ -10,8 +10,4 @@ public Transform[] partsList;
 /// Each entry is the speed factor along local forward for the part at the same index in partsList.
 /// </summary>
 public float[] partsDirectionList;
-
-public void Main () {
-	
-}
 }

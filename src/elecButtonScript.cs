@@ -183,8 +183,4 @@ public class elecButtonScript : MonoBehaviour
 		}
 	}
 	
-	public virtual void Main ()
-	{
-	}
-	
 }

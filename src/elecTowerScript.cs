@@ -235,8 +235,4 @@ public class elecTowerScript : transparencyControl
             fpsTransform.LookAt(sceneControllerScript.mazeInfo.startMarkerTransform);
         }
     }
-
-    public override void Main()
-    {
-    }
 }

@@ -458,8 +458,4 @@ public class electricity : basicTowerScript
 
         Destroy(gameObject);
     }
-
-    public override void Main()
-    {
-    }
 }

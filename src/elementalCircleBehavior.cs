@@ -17,8 +17,4 @@ public override void SetBaseProperty(Material mat, float t) {
 	Color lerped = Color.Lerp(renBaseColor, sparkBastoidBehavior.flashColor, t);
 	mat.SetColor("_TintColor", lerped);
 }
-
-public override void Main () {
-	
-}
 }

@@ -23,8 +23,4 @@ public override void SetTransparency(Material mat, float t) {
 	color.a = 0.5f * t;
 	mat.SetColor("_TintColor", color);
 }
-
-public void Main () {
-	
-}
 }

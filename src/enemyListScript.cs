@@ -199,8 +199,4 @@ public class enemyListScript : MonoBehaviour
         }
         return (Pathwalk[]) array.ToBuiltin(typeof(Pathwalk));
     }
-
-    public void Main()
-    {
-    }
 }

@@ -34,8 +34,4 @@ public class exitFirstPersonScript : MonoBehaviour
 		}
 	}
 	
-	public virtual void Main ()
-	{
-	}
-	
 }

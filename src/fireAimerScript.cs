@@ -38,8 +38,4 @@ public class fireAimerScript : MonoBehaviour
             }
         }
     }
-
-    public void Main()
-    {
-    }
 }

@@ -73,8 +73,4 @@ public class fireCriticalScript : MonoBehaviour
 
         Destroy(gameObject);
     }
-
-    public void Main()
-    {
-    }
 }

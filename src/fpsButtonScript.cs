@@ -31,8 +31,4 @@ public class fpsButtonScript : MonoBehaviour
 	{
 	}
 	
-	public virtual void Main ()
-	{
-	}
-	
 }

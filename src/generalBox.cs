@@ -38,8 +38,4 @@ public class generalBox : MonoBehaviour
 			typewriterText.tt.UpdateGeneralLogo(false);
 		}
 	}
-
-	public void Main()
-	{
-	}
 }

@@ -48,8 +48,4 @@ public class highScoreScript : MonoBehaviour
 			thisText.text += value;
 		}
 	}
-
-	public void Main()
-	{
-	}
 }

@@ -455,8 +455,4 @@ public class iceTowerScript : basicTowerScript
       }
     }
   }
-
-   public override void Main ()
-   {
-   }
 }

@@ -30,9 +30,4 @@ public class lastEnemy : MonoBehaviour
             }
       }
     
-    public void Main()
-      {
-        
-      }
-    
   }

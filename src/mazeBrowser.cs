@@ -278,8 +278,4 @@ public class mazeBrowser : MonoBehaviour
 			}
 		}
 	}
-	
-	public void Main () {
-		
-	}
 }

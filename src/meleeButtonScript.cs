@@ -64,8 +64,4 @@ public class meleeButtonScript : MonoBehaviour
 		}
 	}
 	
-	public virtual void Main ()
-	{
-	}
-	
 }

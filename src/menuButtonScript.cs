@@ -318,8 +318,4 @@ public class menuButtonScript : MonoBehaviour
 		}
 	}
 	//End Text Modification Functions
-	
-	public void Main () {
-		
-	}
 }

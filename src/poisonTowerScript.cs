@@ -259,7 +259,4 @@ public class poisonTowerScript : basicTowerScript
 			}
 		}
 	}
-	public override void Main()
-	{
-	}
 }

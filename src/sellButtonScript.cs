@@ -30,8 +30,4 @@ public class sellButtonScript : MonoBehaviour
 	{
 	}
 	
-	public virtual void Main ()
-	{
-	}
-	
 }

@@ -170,8 +170,4 @@ public class spawnEffectScript : MonoBehaviour
 		// Box size is enlarged by a fixed factor of 1.207107.
 		return 1.207107f * col.size;
 	}
-
-	public void Main()
-	{
-	}
 }

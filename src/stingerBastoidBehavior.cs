@@ -149,8 +149,4 @@ public class stingerBastoidBehavior : MonoBehaviour
 		float newSh = Mathf.Lerp(renBaseShine, Pathwalk.relFlashShininess * renBaseShine, t);
 		mat.SetFloat("_Shininess", newSh);
 	}
-
-	public void Main()
-	{
-	}
 }

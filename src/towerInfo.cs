@@ -81,7 +81,4 @@ public class towerInfo : UnityEngine.MonoBehaviour
 	{
 		return null;
 	}
-	public virtual void Main()
-	{
-	}
 }

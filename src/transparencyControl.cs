@@ -89,7 +89,4 @@ public class transparencyControl : towerInfo
 			towerMaterials[i].color = tempColor;
 		}
 	}
-	public override void Main()
-	{
-	}
 }

@@ -602,7 +602,4 @@ public class turretTowerScript : basicTowerScript
 	public override void EnterFirstPersonView (){
 		angleIndicatorScript.chargeLevel = 1;
 	}
-	
-	public override void Main (){
-	}
 }
