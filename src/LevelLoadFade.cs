@@ -105,8 +105,4 @@ public class LevelLoadFade : MonoBehaviour
 	{
 		waitForLoading = !state;
 	}
-	
-	public void  Main()
-	{
-	}
 }

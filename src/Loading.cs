@@ -55,8 +55,4 @@ public class Loading : MonoBehaviour
 		c2.a = fadeTo2;
 		instTextMaterial.color = c2;
 	}
-	
-	public void  Main()
-	{
-	}
 }

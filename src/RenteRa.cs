@@ -149,8 +149,4 @@ public class RenteRa : MonoBehaviour
 		// Zero and negative amounts return 0.
 		return 0;
 	}
-	
-	public void  Main()
-	{
-	}
 }

@@ -62,8 +62,4 @@ public class RotateWithMouse : MonoBehaviour
 		rigidbody.AddTorque((x * -1) * Vector3.up * torqueForce, ForceMode.Impulse);
 		rigidbody.AddTorque(y * Vector3.right * torqueForce, ForceMode.Impulse);
 	}
-	
-	public void  Main()
-	{
-	}
 }
