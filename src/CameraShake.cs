@@ -17,7 +17,7 @@ public class CameraShake : MonoBehaviour {
 	public void Awake () {
 
 		CameraShake.cs = this;
-		cameraTransform = base.transform;
+		cameraTransform = transform;
 		cameraHolder = cameraTransform.parent;
 	}
 	

@@ -44,7 +44,7 @@ public class Damage : MonoBehaviour
 		// Towers come in groups of three levels (index 0 starts a group of four); each level's
 		// total cost is its upgrade price plus the cumulative cost of the level below, e.g.
 		// default 35, 35+350=385, 385+3500=3885.
-		towerCost = new int[19];
+		towerCost = new int[sceneControllerScript.numTowers];
 		towerCost[0] = upgradeCost[0];
 		towerCost[1] = upgradeCost[1] + towerCost[0];
 		towerCost[2] = upgradeCost[2] + towerCost[1];
@@ -103,9 +103,5 @@ public class Damage : MonoBehaviour
 		for (i = 0; i < sceneControllerScript.numTowers; i = i + 1)
 			matrix.Add(RenteRa.GameRounding((int)matrix[i] * (float)table[i]));	
 		damageMatrix = (int[])matrix.ToBuiltin(typeof(int));
-	}
-	
-	public void  Main()
-	{
 	}
 }

@@ -555,14 +555,13 @@ public class Pathwalk : MonoBehaviour {
 			yield return null;
 		}
 		
-		// The local name shadows the static field. It holds the down rate, which runs from
-		// maxFlashDownRate for a tiny hit to minFlashDownRate when a hit equals full HP. A
-		// relDamage above 1 is clamped by Lerp.
-		var minFlashDownRate = Mathf.Lerp(maxFlashDownRate, Pathwalk.minFlashDownRate, relDamage);
+		// The down rate runs from maxFlashDownRate for a tiny hit to minFlashDownRate when a hit
+		// equals full HP. A relDamage above 1 is clamped by Lerp.
+		var flashDownRate = Mathf.Lerp(maxFlashDownRate, minFlashDownRate, relDamage);
 	
 		while (flashT > 0.0f && callIndex == flashColorIndex)
 		{
-			flashT -= minFlashDownRate * Time.deltaTime;
+			flashT -= flashDownRate * Time.deltaTime;
 			yield return null;
 		}
 		

@@ -21,13 +21,13 @@ public class buttonScreenAspect : MonoBehaviour
 	{
 		// Awake runs before OnEnable, so the adjustment always starts from the unadjusted values
 		// rather than compounding.
-		this.originalScale = base.transform.localScale;
-		this.originalPosition = base.transform.localPosition;
+		this.originalScale = transform.localScale;
+		this.originalPosition = transform.localPosition;
 	}
 
 	public void OnEnable()
 	{
-		gameControllerScript.AdjustPosition(base.transform, this.originalPosition);
-		gameControllerScript.AdjustScale(base.transform, this.originalScale);
+		gameControllerScript.AdjustPosition(transform, this.originalPosition);
+		gameControllerScript.AdjustScale(transform, this.originalScale);
 	}
 }

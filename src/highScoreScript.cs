@@ -22,7 +22,7 @@ public class highScoreScript : MonoBehaviour
 	public void OnEnable()
 	{
 		GUIText thisText;
-		thisText = base.guiText;
+		thisText = guiText;
 		thisText.text = string.Empty;
 		int value = PlayerPrefs.GetInt(mazeInfo.mazeName, 0);
 		thisText.enabled = value != 0;
