@@ -8,9 +8,6 @@ public class FPSCounter : MonoBehaviour {
 	public GUIText frameInd;
 	public GUIText fixedDeltaInd;
 
-	public FPSCounter() {
-	}
-
 	public void Update() {
 			// smoothDeltaTime averages recent frames, so the readout does not jitter every frame.
 			float fps = 1/Time.smoothDeltaTime;

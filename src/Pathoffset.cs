@@ -3,11 +3,6 @@ using UnityEngine;
 [System.Serializable]
 public class Pathoffset : MonoBehaviour
   {
-    public Pathoffset()
-      {
-        
-      }
-    
     public void Awake()
       {
         BoxCollider boxCollider;

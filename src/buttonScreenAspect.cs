@@ -13,10 +13,6 @@ public class buttonScreenAspect : MonoBehaviour
 	[HideInInspector]
 	public Vector3 originalPosition;
 
-	public buttonScreenAspect()
-	{
-	}
-
 	public void Awake()
 	{
 		// Awake runs before OnEnable, so the adjustment always starts from the unadjusted values

@@ -6,9 +6,6 @@ using Object = UnityEngine.Object;
 [Serializable]
 public class customCursor : MonoBehaviour {
 	
-	public customCursor() {
-	}
-
 	public void Update() {
 		// Maps the mouse to 0..1 viewport-style coordinates, e.g. x 480 on a 960-wide screen gives
 		// 0.5.

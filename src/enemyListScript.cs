@@ -15,10 +15,6 @@ public class enemyListScript : MonoBehaviour
     public static int aliveEnemyCount;
     public static Pathwalk[] aliveList;
 
-    public enemyListScript()
-    {
-    }
-
     public void Awake()
     {
         lastEnemy = null;

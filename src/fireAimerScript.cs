@@ -7,10 +7,6 @@ using UnityEngine;
 [Serializable]
 public class fireAimerScript : MonoBehaviour
 {
-    public fireAimerScript()
-    {
-    }
-
     public void OnTriggerEnter(Collider other)
     {
         if (other.CompareTag("enemy"))

@@ -3,11 +3,6 @@ using UnityEngine;
 [System.Serializable]
 public class lastEnemy : MonoBehaviour
   {
-    public lastEnemy()
-      {
-        
-      }
-    
     public void Update()
       {
         // The marker is hidden when there is no last enemy or it is dead. Otherwise it follows
