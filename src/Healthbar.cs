@@ -119,11 +119,11 @@ public class Healthbar : MonoBehaviour {
 	    healthBar.pixelInset = barInset;
 	    // relHealth 1 gives the original colour and 0 the damaged one; values in between blend.
 	    healthBar.color = Color.Lerp(damagedBarColor, originalBarColor, relHealth);
-		string num = hp.ToString("#,##0");
-		textInd.text = num;
+		string hpText = hp.ToString("#,##0");
+		textInd.text = hpText;
 		
 		for(int i = 0; i < textOutline.Length; i++)
-			textOutline[i].text = num;
+			textOutline[i].text = hpText;
 	}
 	
 	public IEnumerator ShowIndicator(bool state){

@@ -318,11 +318,11 @@ public class electricity : basicTowerScript
 
     public void LateUpdate()
     {
-        Color color = Color.Lerp(minTintStart, maxTintStart, sceneControllerScript.colorLerpParameter);
-        Color color2 = Color.Lerp(minTintEnd, maxTintEnd, sceneControllerScript.colorLerpParameter);
-        color.a = currentAlpha;
-        color2.a = currentAlpha;
-        lineRenderers[frame].SetColors(color, color2);
+        Color startColor = Color.Lerp(minTintStart, maxTintStart, sceneControllerScript.colorLerpParameter);
+        Color endColor = Color.Lerp(minTintEnd, maxTintEnd, sceneControllerScript.colorLerpParameter);
+        startColor.a = currentAlpha;
+        endColor.a = currentAlpha;
+        lineRenderers[frame].SetColors(startColor, endColor);
         // Applied every frame so the light matches the latest flicker value or the value
         // StopAction set.
         sparkLight.intensity = intensityFactor;
