@@ -98,7 +98,6 @@ public class Countdown : MonoBehaviour
 
 	public IEnumerator FadeFlashingText(bool state)
 	{
-		float fadeTime;
 		Color tempColor;
 		// Each new fade cancels the previous one, so a fade in and a fade out never fight over
 		// alpha.
@@ -113,7 +112,7 @@ public class Countdown : MonoBehaviour
 			{
 				amount += this.fadeRate * gameControllerScript.realTimeDelta;
 				tempColor = this.flashingText.material.color;
-				fadeTime = tempColor.a = Mathf.Clamp01(amount);
+				tempColor.a = Mathf.Clamp01(amount);
 				this.flashingText.material.color = tempColor;
 				yield return null;
 			}
@@ -124,7 +123,7 @@ public class Countdown : MonoBehaviour
 			{
 				amount -= this.fadeRate * gameControllerScript.realTimeDelta;
 				tempColor = this.flashingText.material.color;
-				fadeTime = tempColor.a = Mathf.Clamp01(amount);
+				tempColor.a = Mathf.Clamp01(amount);
 				this.flashingText.material.color = tempColor;
 				yield return null;
 			}
@@ -172,10 +171,9 @@ public class Countdown : MonoBehaviour
 			{
 				// The flashing text only follows the static alpha when zooming in; on the way out
 				// FadeFlashingText must hide it.
-				float amount4 = Mathf.Clamp01(fadeTime);
-				Color tempColor2 = this.flashingText.material.color;
-				fadeTime = tempColor2.a = amount4;
-				this.flashingText.material.color = tempColor2;
+				tempColor = this.flashingText.material.color;
+				tempColor.a = fadeTime;
+				this.flashingText.material.color = tempColor;
 			}
 			yield return null;
 		}

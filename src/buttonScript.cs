@@ -120,59 +120,39 @@ public class buttonScript : MonoBehaviour
 			{
 				if ( ((selected || prepped)) )
 				{
-					float alpha = maxAlpha * selectedAlpha;
-					Color tempColor = buttonGraphics.color;
 					Color col = buttonGraphics.color;
-					float alpha2 = alpha;
-					col.a = alpha2;
-					Color tempColor2 = col;
-					buttonGraphics.color = tempColor2;
+					col.a = maxAlpha * selectedAlpha;
+					buttonGraphics.color = col;
 				}
 				else
 				{
-					float alpha = maxAlpha * highlightedAlpha;
-					Color tempColor = buttonGraphics.color;
 					Color col = buttonGraphics.color;
-					float alpha2 = alpha;
-					col.a = alpha2;
-					Color tempColor2 = col;
-					buttonGraphics.color = tempColor2;
+					col.a = maxAlpha * highlightedAlpha;
+					buttonGraphics.color = col;
 				}
 			}
 			else
 			{
 				if ( prepped )
 				{
-					float alpha = maxAlpha * highlightedAlpha;
-					Color tempColor = buttonGraphics.color;
 					Color col = buttonGraphics.color;
-					float alpha2 = alpha;
-					col.a = alpha2;
-					Color tempColor2 = col;
-					buttonGraphics.color = tempColor2;
+					col.a = maxAlpha * highlightedAlpha;
+					buttonGraphics.color = col;
 				}
 				else
 				{
-					float alpha = maxAlpha * deselectedAlpha;
-					Color tempColor = buttonGraphics.color;
 					Color col = buttonGraphics.color;
-					float alpha2 = alpha;
-					col.a = alpha2;
-					Color tempColor2 = col;
-					buttonGraphics.color = tempColor2;
+					col.a = maxAlpha * deselectedAlpha;
+					buttonGraphics.color = col;
 				}
 			}
 		}
 		else
 		{
 			this.ShowHighlightRenderer(false);
-			float alpha = maxAlpha * disabledAlpha;
-			Color tempColor = buttonGraphics.color;
 			Color col = buttonGraphics.color;
-			float alpha2 = alpha;
-			col.a = alpha2;
-			Color tempColor2 = col;
-			buttonGraphics.color = tempColor2;
+			col.a = maxAlpha * disabledAlpha;
+			buttonGraphics.color = col;
 		}
     }
 	
@@ -194,13 +174,9 @@ public class buttonScript : MonoBehaviour
 				{
 					if ( (highlight.enabled && !(fadingHighlightIn)) && !(fadingHighlightOut) )
 					{
-						float alpha = maxAlpha * curHighlightAlpha;
-						Color tempColor = highlight.color;
 						Color col = highlight.color;
-						float alpha2 = alpha;
-						col.a = alpha2;
-						Color tempColor2 = col;
-						highlight.color = tempColor2;
+						col.a = maxAlpha * curHighlightAlpha;
+						highlight.color = col;
 					}
 				}
 			}
@@ -220,13 +196,9 @@ public class buttonScript : MonoBehaviour
 			fadingHighlightIn = false;
 			fadingHighlightOut = false;
 			curHighlightAlpha = 0;
-			float alpha = 0;
-			Color tempColor = highlight.color;
 			Color col = highlight.color;
-			float alpha2 = alpha;
-			col.a = alpha2;
-			Color tempColor2 = col;
-			highlight.color = tempColor2;
+			col.a = 0;
+			highlight.color = col;
 			highlight.enabled = false;
 		}
 		if ( RuntimeServices.ToBool(this.behaviorScript) )
