@@ -232,18 +232,18 @@ public class fireTowerScript : basicTowerScript
 			// of its forward component.
 			if (targetDir.z > 0)
 			{
-				rotTime = 3.1415927f * maxAngle / (relTargetVel + maxTargetVel);
+				rotTime = Mathf.PI * maxAngle / (relTargetVel + maxTargetVel);
 			}
 			else
 			{
 				float complAngVel = (maxTargetVel - relTargetVel) / maxTargetVel;
 				if (complAngVel > maxAngle)
 				{
-					rotTime = 3.1415927f * maxAngle / (maxTargetVel - relTargetVel);
+					rotTime = Mathf.PI * maxAngle / (maxTargetVel - relTargetVel);
 				}
 				else
 				{
-					rotTime = 3.1415927f * (2f - maxAngle) / (maxTargetVel + relTargetVel);
+					rotTime = Mathf.PI * (2f - maxAngle) / (maxTargetVel + relTargetVel);
 				}
 			}
 		}
@@ -365,7 +365,7 @@ public class fireTowerScript : basicTowerScript
 			startAngle -= 360f;
 		}
 		float tiltAngleRatio = RenteRa.oneOverOneEighty * Mathf.Abs(startAngle - tiltAngle);
-		float tiltTime = 3.1415927f * RenteRa.EaseOut(tiltAngleRatio) / minAttackAngVel;
+		float tiltTime = Mathf.PI * RenteRa.EaseOut(tiltAngleRatio) / minAttackAngVel;
 		float tiltK = 0f;
 		while (tiltK < tiltTime && callIndex == manualControlIndex)
 		{
@@ -577,7 +577,7 @@ public class fireTowerScript : basicTowerScript
 		ghost.LookAt(sceneControllerScript.mazeInfo.startMarkerTransform.position);
 		ghost.eulerAngles = new Vector3(tiltAngle, ghost.eulerAngles.y, 0f);
 		float startAngle = RenteRa.oneOverOneEighty * Quaternion.Angle(gun.localRotation, ghost.localRotation);
-		float rotTime = 3.1415927f * RenteRa.EaseOut(startAngle) / minIdleAngVel;
+		float rotTime = Mathf.PI * RenteRa.EaseOut(startAngle) / minIdleAngVel;
 		float rotK = 0f;
 		while (rotK < rotTime && (!fpsControls && callIndex == idleIndex))
 		{

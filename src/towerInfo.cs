@@ -23,8 +23,8 @@ public class towerInfo : UnityEngine.MonoBehaviour
 	public static float effectSkinWidth = 0.1f;
 	/// <summary>
 	/// Turns toAim ahead of a moving target by the angle it sweeps in delay seconds, seen from
-	/// toAim. The angular rate is |d × v| / |d|², in radians per second. 57.29578 converts it to
-	/// degrees.
+	/// toAim. The angular rate is |d × v| / |d|², in radians per second. Mathf.Rad2Deg converts it
+	/// to degrees.
 	/// </summary>
 	public static void AimUsingPrediction(UnityEngine.Transform toAim, Pathwalk theTarget, float delay)
 	{
@@ -37,7 +37,7 @@ public class towerInfo : UnityEngine.MonoBehaviour
 		{
 			UnityEngine.Vector3 velocity = theTarget.WorldVelocity();
 			UnityEngine.Vector3 cross = UnityEngine.Vector3.Cross(deltaVec, velocity);
-			float angle = delay * 57.29578f * cross.magnitude/deltaDist;
+			float angle = delay * UnityEngine.Mathf.Rad2Deg * cross.magnitude/deltaDist;
 			UnityEngine.Vector3 predictedVec = UnityEngine.Quaternion.AngleAxis(angle, cross) * deltaVec;
 			toAim.LookAt(toAim.position + predictedVec);
 		}

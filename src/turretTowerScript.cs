@@ -135,7 +135,7 @@ public class turretTowerScript : basicTowerScript
 					// Positive local z means the enemy moves along the gun's forward axis, so the
 					// tower and enemy rates are summed to shorten the turn.
 					if(targetVelocity.z > 0){
-						turningTime = 3.1415927f*angularDistance/(curAngularVelocity + towerRelAngular); 
+						turningTime = Mathf.PI*angularDistance/(curAngularVelocity + towerRelAngular); 
 					}
 					else{
 					
@@ -148,12 +148,12 @@ public class turretTowerScript : basicTowerScript
 							// Here towerRelAngular is at least idealAngularVelocity and
 							// curAngularVelocity may exceed it, so the divisor can be zero or
 							// negative and turningTime follows it.
-							turningTime = 3.1415927f*angularDistance/(towerRelAngular - curAngularVelocity); 
+							turningTime = Mathf.PI*angularDistance/(towerRelAngular - curAngularVelocity); 
 						}
 						else{	
 							// The long way round covers 2 - angularDistance of a half-turn, e.g.
 							// 0.25 becomes 1.75, at the combined rate.
-							turningTime = 3.1415927f*(2-angularDistance)/(towerRelAngular + curAngularVelocity);
+							turningTime = Mathf.PI*(2-angularDistance)/(towerRelAngular + curAngularVelocity);
 						}
 					}
 
@@ -468,7 +468,7 @@ public class turretTowerScript : basicTowerScript
 			// With no live enemy the gun turns toward the maze start marker, where enemies enter.
 			ghost.LookAt(sceneControllerScript.mazeInfo.startMarkerTransform);
 			float angularDistance = RenteRa.oneOverOneEighty * Quaternion.Angle(gun.localRotation,ghost.localRotation);
-			float turretTurningTime = 3.1415927f*RenteRa.EaseOut(angularDistance)/minIdleAngVel;
+			float turretTurningTime = Mathf.PI*RenteRa.EaseOut(angularDistance)/minIdleAngVel;
 			
 			float inverseTurningTime = 0;
 			
