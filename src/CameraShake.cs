@@ -82,6 +82,6 @@ public class CameraShake : MonoBehaviour {
 	    }
 	    shakerTransform.DetachChildren();
 
-        UnityEngine.Object.Destroy(shaker);
+        Destroy(shaker);
     }
 }

@@ -63,7 +63,7 @@ public class elecTowerScript : transparencyControl
             // faces the neighbour.
             var position = 0.5f * (elecTower.thisTransform.position + thisTransform.position) + (electricityYOffset * Vector3.up);
             var rotation = Quaternion.LookRotation(elecTower.thisTransform.position - thisTransform.position);
-            var go = (GameObject) UnityEngine.Object.Instantiate(electricityPrefab, position, rotation);
+            var go = (GameObject) Instantiate(electricityPrefab, position, rotation);
             var elec = (electricity) go.GetComponent(typeof(electricity));
             elec.elecTowerList = new Array(this, elecTower);
             elecTower.electricityList.Add(elec);
@@ -83,7 +83,7 @@ public class elecTowerScript : transparencyControl
         }
         // Frees the grid cell so another tower can be placed there.
         sceneControllerScript.gridAvailable[gridIndex] = true;
-        UnityEngine.Object.Destroy(gameObject);
+        Destroy(gameObject);
         return null;
     }
 
@@ -129,7 +129,7 @@ public class elecTowerScript : transparencyControl
         CameraShake.cs.StartCoroutine_Auto(CameraShake.cs.ShakeCamera(fpsTransform.position, shakeTime, shakeVelocity));
         audioTransform.position = fpsTransform.position + fpsTransform.TransformDirection(Vector3.forward);
         towerAudio.PlayOneShot(towerAudio.clip);
-        UnityEngine.Object.Instantiate(trail, audioTransform.position, fpsTransform.rotation);
+        Instantiate(trail, audioTransform.position, fpsTransform.rotation);
         towerInfo.PerfectSparks(sparks, manualHit);
         // Effects and sound play on every shot. Damage is applied only when the ray is on a living
         // enemy.

@@ -149,7 +149,7 @@ public class fireTowerScript : basicTowerScript
 		// every 5 s.
 		manualInterval = relManualInterval * Damage.attackInterval[attackNumber];
 		// A private copy so tint changes affect only this tower; SellTower destroys it.
-		aimMaterial = (Material)UnityEngine.Object.Instantiate(aimRenderer.sharedMaterial);
+		aimMaterial = (Material)Instantiate(aimRenderer.sharedMaterial);
 		aimRenderer.material = aimMaterial;
 		aimRenderer.enabled = false;
 		aimScrollControl.theMaterial = aimMaterial;
@@ -405,7 +405,7 @@ public class fireTowerScript : basicTowerScript
 		// attacking blocks further manual shots until manualInterval has passed.
 		attacking = true;
 		angleIndicatorScript.ai.StartCoroutine_Auto(angleIndicatorScript.ai.UpdateCharge(manualInterval));
-		GameObject shotObject = (GameObject)UnityEngine.Object.Instantiate(fireManualObject, fpsTransform.position, Quaternion.identity);
+		GameObject shotObject = (GameObject)Instantiate(fireManualObject, fpsTransform.position, Quaternion.identity);
 		Fireball shotInstance = (Fireball)shotObject.GetComponent(typeof(Fireball));
 		shotInstance.StartCoroutine_Auto(shotInstance.Initialize(relManualInterval, attackNumber, 1f / fireFadeRate, velocityVec));
 		towerShotAudio.PlayOneShot(towerShotAudio.clip);
@@ -625,7 +625,7 @@ public class fireTowerScript : basicTowerScript
 			int damageIndex = sceneControllerScript.numTowers * targetList[i].damageNumber + attackNumber;
 			if (UnityEngine.Random.value < instantKillProb)
 			{
-				GameObject critObject = (GameObject)UnityEngine.Object.Instantiate(fireCritObject, targetList[i].thisTransform.position, Quaternion.identity);
+				GameObject critObject = (GameObject)Instantiate(fireCritObject, targetList[i].thisTransform.position, Quaternion.identity);
 				fireCriticalScript critInstance = (fireCriticalScript)critObject.GetComponent(typeof(fireCriticalScript));
 				critInstance.Initialize(targetList[i], instantKillRatio * Damage.damageMatrix[damageIndex]);
 			}
@@ -719,8 +719,8 @@ public class fireTowerScript : basicTowerScript
 		}
 		upgradeButtonScript.lastLocalRotation = gun.localRotation;
 		sceneControllerScript.gridAvailable[gridIndex] = true;
-		UnityEngine.Object.Destroy(aimMaterial);
-		UnityEngine.Object.Destroy(gameObject);
+		Destroy(aimMaterial);
+		Destroy(gameObject);
 	}
 
 	public override void EnterFirstPersonView()

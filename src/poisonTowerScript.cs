@@ -219,7 +219,7 @@ public class poisonTowerScript : basicTowerScript
 		}
 		//Change virtual network to eliminate this tower as a source of path for entry to the goal
 		sceneControllerScript.gridAvailable[gridIndex] = true;
-		UnityEngine.Object.Destroy(gameObject);
+		Destroy(gameObject);
 	}
 	public System.Collections.IEnumerator AxesTrackAnimation() // Track the x-axis rotation while shifting tower for direct fpv
 	{

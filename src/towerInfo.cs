@@ -52,7 +52,7 @@ public class towerInfo : UnityEngine.MonoBehaviour
 		// is turned to match the normal.
 		displacedPostion = hitInfo.point + effectSkinWidth * hitInfo.normal;
 		shardRotation = UnityEngine.Quaternion.FromToRotation (UnityEngine.Vector3.up, hitInfo.normal);
-		UnityEngine.Object.Instantiate(sparkObj, displacedPostion, shardRotation);
+		Instantiate(sparkObj, displacedPostion, shardRotation);
 	}
 	public virtual void UpdateTargets()
 	{

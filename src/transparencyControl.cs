@@ -52,7 +52,7 @@ public class transparencyControl : towerInfo
 		{
 			foreach (UnityEngine.Material currentMaterial in towerMaterials)
 			{
-				UnityEngine.Object.Destroy(currentMaterial);
+				Destroy(currentMaterial);
 			}
 		}
 	}
